@@ -1,0 +1,6 @@
+namespace ZalvaVia.JobManager {
+    /// <summary>
+    /// Job status
+    /// </summary>
+    public enum JobStatus { init, running, stopped, completed, deleted, error }
+}
