@@ -53,7 +53,7 @@ namespace ZalvaVia.JobManager
         
         //in Bytes
         public long transferredSize = 0;
-        public JobStatus status = JobStatus.ready;
+        public JobStatus status = JobStatus.init;
 
         List<string> unProcessList = new List<string>();
 
@@ -444,7 +444,7 @@ namespace ZalvaVia.JobManager
                     return;
 
                 //update transaction job file name
-                string downloadFolder = currentRemoteFolder;
+                string downloadFolder = String.Compare(currentRemoteFolder, siteInfo.RemotePath, true) == 0 ? string.Empty : currentRemoteFolder;
                 // Same relative-path mapping as for deletes. Example: RemotePath "/Share", current
                 // "/Share/x" gives "x", so files go to localFolder\x.
                 if (currentRemoteFolder.Length > siteInfo.RemotePath.Length && siteInfo.RemotePath.Length > 0)

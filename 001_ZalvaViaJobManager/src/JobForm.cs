@@ -72,9 +72,9 @@ namespace ZalvaVia.JobManager
                 {
                     // Only these three types are offered. Any other type name typed into the box
                     // still passes VerifyJob if it matches an enum name.
-                    if(taskType == TaskType.TASK_TYPE_VERSIONING ||
-                        taskType == TaskType.TASK_TYPE_DOWNLOAD ||
-                        taskType == TaskType.TASK_TYPE_UPLOAD)
+                    if(taskType == TaskType.Versioning ||
+                        taskType == TaskType.Download ||
+                        taskType == TaskType.Upload)
                     {
                         comboBox_JobType.Items.Add(taskType.ToString());
                     }
@@ -155,7 +155,7 @@ namespace ZalvaVia.JobManager
                 }
 
                 //verify job type
-                TaskType jobTaskType = TaskType.TASK_TYPE_UPLOAD;
+                TaskType jobTaskType = TaskType.Upload;
                 bool foundJobType = false;
                 foreach (TaskType taskType in Enum.GetValues(typeof(TaskType)))
                 {
@@ -179,13 +179,13 @@ namespace ZalvaVia.JobManager
                 {
                     // Upload needs an existing folder. Download creates it. Versioning is not
                     // checked here.
-                    if (jobTaskType == TaskType.TASK_TYPE_UPLOAD)
+                    if (jobTaskType == TaskType.Upload)
                     {
                         MessageBoxHelper.PrepToCenterMessageBoxOnForm(this);
                         MessageBox.Show("localFolder " + localFolder + " doesn't exist.", "Update job", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return false;
                     }
-                    else if (jobTaskType == TaskType.TASK_TYPE_DOWNLOAD)
+                    else if (jobTaskType == TaskType.Download)
                     {
                         // Directory.Exists("") is false and CreateDirectory("") throws, so an
                         // empty path is rejected before the create.

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
-using ZalvaVia.CloudProvider;
+using ZalvaVia.Provider;
 using ZalvaVia.GlobalObjects;
 
 namespace ZalvaVia.Tasks

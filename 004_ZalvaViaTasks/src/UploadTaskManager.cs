@@ -137,7 +137,7 @@ namespace ZalvaVia.Tasks
 
                 FileInfo fileInfo = new FileInfo(fileName);
 
-                CloudUtil.GetMappingInfo(siteInfo, fileName, out remoteName, out mappingName);
+                CloudUtil.GetMappingInfo(siteInfo, fileName, out mappingName, out remoteName);
 
                 // The task is built from the file's length, creation time and attributes as they
                 // are at this moment. The 0 passed is an AsyncTask constructor argument.

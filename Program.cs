@@ -1,0 +1,44 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using ZalvaVia.GlobalObjects;
+using ZalvaVia.JobManager;
+using ZalvaVia.MessageManager;
+using ZalvaVia.Tasks;
+
+namespace ZalvaVia
+{
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            GlobalConfig.LoadConfigInfo();
+            WCFServer.Start(GlobalConfig.CloudService_WCF_ServerName);
+            TaskManager.Start();
+            UploadTaskManager.Start();
+            MessageServer.showTaskStatusDlgt = TaskForm.DisplayTaskStatus;
+
+            NotifyIcon notifyIcon = new NotifyIcon();
+            notifyIcon.Icon = new System.Drawing.Icon(typeof(Program).Assembly.GetManifestResourceStream("ZalvaVia.MessageManager.Resources.cloudservice.ico"));
+            notifyIcon.Text = "ZalvaVia";
+            notifyIcon.ContextMenuStrip = new ContextMenuStrip();
+            notifyIcon.ContextMenuStrip.Items.Add("Job Manager", null, delegate { JobManagerForm.DisplayJobForm(); });
+            notifyIcon.ContextMenuStrip.Items.Add("Task Viewer", null, delegate { TaskForm.DisplayTaskView(); });
+            notifyIcon.ContextMenuStrip.Items.Add("Exit", null, delegate
+            {
+                GlobalConfig.IsRunning = false;
+                GlobalConfig.StopEvent.Set();
+                TaskManager.Stop();
+                UploadTaskManager.Stop();
+                WCFServer.Stop();
+                notifyIcon.Visible = false;
+                Application.Exit();
+            });
+            notifyIcon.Visible = true;
+            MessageServer.notifyIcon_fileAgent = notifyIcon;
+
+            Application.Run();
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace ZalvaVia.SupportUtils
+{
+    public static class MessageBoxHelper
+    {
+        /// <summary>
+        /// Centers the next message box that opens on this thread over the form.
+        /// </summary>
+        public static void PrepToCenterMessageBoxOnForm(Form form)
+        {
+            EventHandler onIdle = null;
+            onIdle = delegate
+            {
+                Form active = Form.ActiveForm;
+                if (active == null || active == form)
+                {
+                    return;
+                }
+                Application.Idle -= onIdle;
+                active.StartPosition = FormStartPosition.Manual;
+                active.Location = new Point(form.Left + (form.Width - active.Width) / 2, form.Top + (form.Height - active.Height) / 2);
+            };
+            Application.Idle += onIdle;
+        }
+    }
+
+    public class DoubleBufferedListView : ListView
+    {
+        public DoubleBufferedListView()
+        {
+            DoubleBuffered = true;
+        }
+    }
+}
