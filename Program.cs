@@ -13,6 +13,12 @@ namespace ZalvaVia
         [STAThread]
         static void Main()
         {
+            // Under Mono the tray icon is repainted while MessageServer's thread swaps its icon;
+            // such an error is logged and the forms go on.
+            Application.ThreadException += delegate(object sender, ThreadExceptionEventArgs e)
+            {
+                EventManager.WriteMessage(20, "Program", EventLevel.Error, "User interface error:" + e.Exception.Message);
+            };
             GlobalConfig.LoadConfigInfo();
             WCFServer.Start(GlobalConfig.CloudService_WCF_ServerName);
             TaskManager.Start();

@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using System.Threading;
+using Xunit;
+using ZalvaVia.GlobalObjects;
+using ZalvaVia.Tasks;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ZalvaVia.Tests
+{
+    /// <summary>
+    /// The program as Program.Main joins it, on the shipped settings file copied into a folder
+    /// of its own, so every folder and the cloud stand-in live there.
+    /// </summary>
+    public class ProgramFixture : IDisposable
+    {
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "ZalvaViaTests-" + Guid.NewGuid().ToString("N"));
+
+        public ProgramFixture()
+        {
+            Directory.CreateDirectory(Root);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZalvaViaSettings.xml"), Path.Combine(Root, "ZalvaViaSettings.xml"));
+            GlobalConfig.ConfigFileName = Path.Combine(Root, "ZalvaViaSettings.xml");
+            GlobalConfig.LoadConfigInfo();
+            TaskManager.Start();
+            UploadTaskManager.Start();
+        }
+
+        public SiteInfo Site
+        {
+            get { return (SiteInfo)GlobalConfig.SiteInfos["Local"]; }
+        }
+
+        public string CloudPath(string remotePath)
+        {
+            return Path.Combine(GlobalConfig.CloudRootFolder, remotePath.TrimStart('/'));
+        }
+
+        public static string WriteFile(string path, string text)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        public static bool WaitFor(Func<bool> condition, int milliSeconds = 15000)
+        {
+            for (int waited = 0; !condition() && waited < milliSeconds; waited += 50)
+            {
+                Thread.Sleep(50);
+            }
+            return condition();
+        }
+
+        public void Dispose()
+        {
+            GlobalConfig.IsRunning = false;
+            GlobalConfig.StopEvent.Set();
+            TaskManager.Stop();
+            UploadTaskManager.Stop();
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+    }
+
+    [CollectionDefinition("Program")]
+    public class ProgramCollection : ICollectionFixture<ProgramFixture>
+    {
+    }
+}
