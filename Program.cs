@@ -13,12 +13,6 @@ namespace ZalvaVia
         [STAThread]
         static void Main()
         {
-            // Under Mono the tray icon is repainted while MessageServer's thread swaps its icon;
-            // such an error is logged and the forms go on.
-            Application.ThreadException += delegate(object sender, ThreadExceptionEventArgs e)
-            {
-                EventManager.WriteMessage(20, "Program", EventLevel.Error, "User interface error:" + e.Exception.Message);
-            };
             GlobalConfig.LoadConfigInfo();
             WCFServer.Start(GlobalConfig.CloudService_WCF_ServerName);
             TaskManager.Start();
@@ -42,6 +36,8 @@ namespace ZalvaVia
                 Application.Exit();
             });
             notifyIcon.Visible = true;
+            // The menu's window ties it to this thread, where MessageServer changes the icon.
+            IntPtr menuHandle = notifyIcon.ContextMenuStrip.Handle;
             MessageServer.notifyIcon_fileAgent = notifyIcon;
 
             Application.Run();

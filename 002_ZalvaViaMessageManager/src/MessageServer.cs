@@ -69,7 +69,7 @@ namespace ZalvaVia.MessageManager
                             if (iconStream != null && notifyIcon_fileAgent != null)
                             {
                                 // use embedded icon resource
-                                notifyIcon_fileAgent.Icon = new System.Drawing.Icon(iconStream);
+                                SetNotifyIcon(new System.Drawing.Icon(iconStream));
                             }
 
                             Thread.Sleep(sleepInterval);
@@ -83,9 +83,19 @@ namespace ZalvaVia.MessageManager
                 if (nonAnimateIconStream != null && notifyIcon_fileAgent != null)
                 {
                     // use embedded icon resource
-                    notifyIcon_fileAgent.Icon = new System.Drawing.Icon(nonAnimateIconStream);
+                    SetNotifyIcon(new System.Drawing.Icon(nonAnimateIconStream));
                 }
             }
+        }
+
+        // The tray icon is changed on the thread that shows it, the one its menu runs on: Mono's
+        // tray window breaks when another thread changes it.
+        private static void SetNotifyIcon(System.Drawing.Icon icon)
+        {
+            notifyIcon_fileAgent.ContextMenuStrip.BeginInvoke(new System.Windows.Forms.MethodInvoker(delegate
+            {
+                notifyIcon_fileAgent.Icon = icon;
+            }));
         }
 
         public static void AddRegisteredClient(String registeredClient)
