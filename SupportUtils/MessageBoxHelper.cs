@@ -33,5 +33,14 @@ namespace ZalvaVia.SupportUtils
         {
             DoubleBuffered = true;
         }
+
+        /// <summary>
+        /// False while the list has no window, as on .NET: Mono answers true once the window of a
+        /// closed form is gone, and Invoke then throws.
+        /// </summary>
+        public new bool InvokeRequired
+        {
+            get { return IsHandleCreated && base.InvokeRequired; }
+        }
     }
 }

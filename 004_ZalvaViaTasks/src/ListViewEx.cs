@@ -1,11 +1,12 @@
 using System.Windows.Forms;
+using ZalvaVia.SupportUtils;
 
 namespace ZalvaVia.Tasks
 {
     /// <summary>
     /// A list view whose cells can hold child controls, such as a progress bar.
     /// </summary>
-    public class ListViewEx : ListView
+    public class ListViewEx : DoubleBufferedListView
     {
         /// <summary>
         /// The child control that lies in the cell, or null.
