@@ -90,6 +90,9 @@ namespace ZalvaVia.Tasks
         public TaskForm()
         {
             InitializeComponent();
+            // Mono sizes a tool-strip text box to its text, which leaves the empty search box
+            // without width; it keeps the designer's width this way.
+            toolStripTextBox_CompletedTaskSearch.TextBox.MinimumSize = new Size(100, 0);
 
             // Columns must exist before loading, because rows are sized by the column count.
             ResetInProgressTaskView();
@@ -115,8 +118,10 @@ namespace ZalvaVia.Tasks
 
         public static void DisplayTaskView()
         {
-            // ShowDialog blocks its thread until the form closes, so it runs on a pool task to
-            // keep the caller free.
+            // Reading Handle ties the form to the calling thread, so ShowTaskForm marshals
+            // ShowDialog back to it. ShowDialog blocks until the form closes, so it is started
+            // from a pool task to keep the caller free.
+            IntPtr handle = taskForm.Handle;
             Task.Factory.StartNew(() => { ShowTaskForm(); });         
         }
 
@@ -199,7 +204,7 @@ namespace ZalvaVia.Tasks
 
         private void tabControl_Status_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (tabControl_TaskViewer.SelectedIndex == 2)
+            if (tabControl_TaskViewer.SelectedIndex == 1)
             {
                 searchText = string.Empty;
                 currentPage = 1;
@@ -565,9 +570,9 @@ namespace ZalvaVia.Tasks
                         continue;
                     }
                 }
-                // The page number is recomputed from where reading stopped: with N=2 and reading
-                // stopped at index 4, it becomes 3.
-                currentPage = currentLogIndex / maxTaskRecords + 1;
+                // The page number is the page of the last line read: with N=2 and reading stopped
+                // at index 4, it is 2.
+                currentPage = (currentLogIndex - 1) / maxTaskRecords + 1;
                 if (items.Count <= 0) return;              
 
                 ListViewItem[] viewItems = new ListViewItem[items.Count];
