@@ -191,6 +191,9 @@ namespace ZalvaVia.JobManager
             //update job status            
             try
             {
+                // A stopped or failed job keeps its status when its last queued tasks report back.
+                if (status != JobStatus.running)
+                    return;
                 // Order matters here. The status and stop time are set before SaveToDisk, so the
                 // saved file records the completed state.
                 this.StopTime = DateTime.Now;
@@ -1022,8 +1025,9 @@ namespace ZalvaVia.JobManager
                 
                 //delete file after uploading.
                 if (this.filterRule.IsDeleteFile(fileName, fileSyncDate)) {
-                    //mark this file as deleted
+                    //mark this file as deleted, and count it as skipped so that the job can complete
                     System.IO.File.Delete(fileName);
+                    skippedFiles += 1;
                     GlobalObjects.EventManager.WriteMessage(1029, "UploadFile", GlobalObjects.EventLevel.Verbose, "File " + fileName + " was uploaded, delete this file.");
                     return;
                 }

@@ -1,0 +1,210 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+using ZalvaVia.GlobalObjects;
+using ZalvaVia.JobManager;
+using ZalvaVia.Provider;
+using ZalvaVia.Tasks;
+
+namespace ZalvaVia.Tests
+{
+    /// <summary>
+    /// Upload, download and delete jobs as the Job Manager starts them, against the folder-tree cloud.
+    /// </summary>
+    [Collection("Program")]
+    public class JobTests
+    {
+        readonly ProgramFixture program;
+        public JobTests(ProgramFixture program) { this.program = program; }
+
+        Job NewJob(TaskType type, string localFolder, string remoteFolder)
+        {
+            Job job = new Job(type);
+            job.name = "test";
+            job.localFolder = localFolder;
+            job.remoteFolder = remoteFolder;
+            job.siteName = program.Site.SiteName;
+            job.filterRuleName = program.Site.FilterRule;
+            return job;
+        }
+
+        static void Run(Job job, bool resume = false)
+        {
+            job.Start(resume);
+            Assert.True(ProgramFixture.WaitFor(() => job.status == JobStatus.completed), "job status " + job.status);
+        }
+
+        string NewFolder(out string remoteFolder)
+        {
+            string name = "job-" + Guid.NewGuid().ToString("N");
+            remoteFolder = program.Site.RemotePath + "/" + name;
+            return Path.Combine(program.Site.LocalPath, name);
+        }
+
+        [Fact]
+        public void UploadJobCopiesTheTreeAndSkipsUnchangedFilesOnTheNextRun()
+        {
+            string remote;
+            string local = NewFolder(out remote);
+            ProgramFixture.WriteFile(Path.Combine(local, "a.txt"), "alpha");
+            ProgramFixture.WriteFile(Path.Combine(local, "sub", "b.txt"), "bravo");
+            string logFile = GlobalConfig.GetTransactionLogFileName(DateTime.Now);
+            int logLines = File.Exists(logFile) ? File.ReadAllLines(logFile).Length : 0;
+
+            Job job = NewJob(TaskType.Upload, local, remote);
+            Run(job);
+
+            Assert.Equal("alpha", File.ReadAllText(program.CloudPath(remote + "/a.txt")));
+            Assert.Equal("bravo", File.ReadAllText(program.CloudPath(remote + "/sub/b.txt")));
+            Assert.Equal(new[] { 2, 2, 0, 0, 10 }, new[] { job.processedFiles, job.succeededFiles, job.skippedFiles, job.failedFiles, (int)job.transferredSize });
+            Assert.Equal(logLines + 2, File.ReadAllLines(logFile).Length);
+            Job saved = new Job();
+            Assert.True(saved.LoadFromDisk(job.JobFileName));
+            Assert.Equal(JobStatus.completed, saved.status);
+            Assert.Equal(2, saved.succeededFiles);
+
+            // The cloud copies are now at least as new as the files.
+            Run(job);
+            Assert.Equal(new[] { 2, 0, 2 }, new[] { job.processedFiles, job.succeededFiles, job.skippedFiles });
+        }
+
+        [Fact]
+        public void DownloadJobMapsTheSiteRootAndASubfolderUnderTheLocalFolder()
+        {
+            string remote;
+            string local = NewFolder(out remote);
+            string name = Path.GetFileName(local);
+            ProgramFixture.WriteFile(program.CloudPath(remote + "/d.txt"), "delta");
+            ProgramFixture.WriteFile(program.CloudPath(remote + "/sub/e.txt"), "echo");
+
+            // The remote folder that JobForm fills in is the site's own RemotePath.
+            string target = Path.Combine(program.Root, "download-" + name);
+            Run(NewJob(TaskType.Download, target, program.Site.RemotePath));
+            Assert.Equal("delta", File.ReadAllText(Path.Combine(target, name, "d.txt")));
+            Assert.Equal("echo", File.ReadAllText(Path.Combine(target, name, "sub", "e.txt")));
+
+            string subTarget = target + "-sub";
+            Job job = NewJob(TaskType.Download, subTarget, remote + "/sub");
+            Run(job);
+            Assert.Equal("echo", File.ReadAllText(Path.Combine(subTarget, name, "sub", "e.txt")));
+            Assert.Equal(1, job.succeededFiles);
+        }
+
+        [Fact]
+        public void DeleteJobRemovesTheRemoteFilesAndFolders()
+        {
+            string remote;
+            NewFolder(out remote);
+            ProgramFixture.WriteFile(program.CloudPath(remote + "/f.txt"), "foxtrot");
+            ProgramFixture.WriteFile(program.CloudPath(remote + "/sub/g.txt"), "golf");
+
+            Job job = NewJob(TaskType.Delete, string.Empty, remote);
+            Run(job);
+
+            Assert.False(Directory.Exists(program.CloudPath(remote)));
+            Assert.Equal(new[] { 4, 4, 0 }, new[] { job.processedFiles, job.succeededFiles, job.failedFiles });
+        }
+
+        [Fact]
+        public void StoppedJobStaysStoppedAndResumesAfterItsCurrentFile()
+        {
+            string remote;
+            string local = NewFolder(out remote);
+            for (int i = 0; i < 20; i++)
+            {
+                ProgramFixture.WriteFile(Path.Combine(local, "h" + i + ".txt"), "hotel " + i);
+            }
+            Job job = NewJob(TaskType.Upload, local, remote);
+
+            // While the task lists are locked, the job is held in queueing its first task.
+            lock (TaskManager.localFileNameListInTaskManager)
+            {
+                job.Start();
+                Assert.True(ProgramFixture.WaitFor(() => TaskManager.waitingTaskQueue.Count > 0));
+                job.Stop();
+            }
+            Assert.True(ProgramFixture.WaitFor(() => job.succeededFiles > 0 && TaskManager.waitingTaskQueue.Count == 0));
+            System.Threading.Thread.Sleep(500);
+            Assert.Equal(JobStatus.stopped, job.status);
+            int uploaded = Directory.GetFiles(program.CloudPath(remote)).Length;
+            Assert.InRange(uploaded, 1, 19);
+
+            Job saved = new Job();
+            Assert.True(saved.LoadFromDisk(job.JobFileName));
+            Assert.Equal(JobStatus.stopped, saved.status);
+            Assert.Equal(job.currentFile, saved.currentFile);
+
+            // The Job Manager resumes the same job object.
+            Run(job, true);
+            Assert.Equal(20, Directory.GetFiles(program.CloudPath(remote)).Length);
+            Assert.Equal(20 - uploaded, job.succeededFiles);
+        }
+
+        [Fact]
+        public void FilterRuleSkipsFilesOutsideItsPatternsAndDeletesUploadedFiles()
+        {
+            string remote;
+            string local = NewFolder(out remote);
+            string text = ProgramFixture.WriteFile(Path.Combine(local, "i.txt"), "india");
+            string doc = ProgramFixture.WriteFile(Path.Combine(local, "j.doc"), "juliett");
+            FilterRule rule = GlobalConfig.GetFilterRule(program.Site.FilterRule);
+            string patterns = rule.FilePatterns;
+            try
+            {
+                rule.FilePatterns = "*.TXT; k?.bin";
+                Job job = NewJob(TaskType.Upload, local, remote);
+                Run(job);
+                Assert.Equal(new[] { 1, 1 }, new[] { job.succeededFiles, job.skippedFiles });
+                Assert.False(File.Exists(program.CloudPath(remote + "/j.doc")));
+
+                Assert.False(rule.IsSkipFile(text, File.GetLastWriteTime(text).AddSeconds(-1)));
+                Assert.True(rule.IsSkipFile(text, File.GetLastWriteTime(text)));
+                Assert.False(rule.IsSkipFile(text, DateTime.MinValue));
+                Assert.False(rule.IsSkipFile("k1.bin", DateTime.MinValue));
+                Assert.True(rule.IsSkipFile("k12.bin", DateTime.MinValue));
+
+                // With "delete uploaded" alone, a file whose cloud copy is current is deleted.
+                rule.SkipUnchanged = false;
+                rule.DeleteUploaded = true;
+                Assert.True(rule.IsFileSyncDateNeeded());
+                Assert.False(rule.IsDeleteFile(text, DateTime.MinValue));
+                Run(job);
+                Assert.False(File.Exists(text));
+                Assert.True(File.Exists(doc));
+            }
+            finally
+            {
+                rule.FilePatterns = patterns;
+                rule.SkipUnchanged = true;
+                rule.DeleteUploaded = false;
+            }
+        }
+
+        [Fact]
+        public void TaskManagerQueuesAFileOnceAndCountsAFailedTaskAsFailed()
+        {
+            string remote;
+            string local = NewFolder(out remote);
+            string file = ProgramFixture.WriteFile(Path.Combine(local, "l.txt"), "lima");
+            // A folder in the cloud where the file should go makes its upload fail.
+            Directory.CreateDirectory(program.CloudPath(remote + "/l.txt"));
+
+            lock (TaskManager.localFileNameListInTaskManager)
+            {
+                Assert.True(TaskManager.AddTask(new AsyncTask(TaskType.Upload, program.Site, file, remote + "/l.txt", 4, DateTime.Now, 0, 0, "tester", "test")));
+            }
+            Assert.False(TaskManager.AddTask(new AsyncTask(TaskType.Upload, program.Site, file.ToUpper(), remote + "/l.txt", 4, DateTime.Now, 0, 0, "tester", "test")));
+            Assert.True(ProgramFixture.WaitFor(() => !TaskManager.localFileNameListInTaskManager.ContainsKey(file.ToLower())));
+            Assert.False(TaskManager.completedTaskList.ContainsKey(file.ToLower()));
+
+            Job job = NewJob(TaskType.Upload, local, remote);
+            Run(job);
+            Assert.Equal(new[] { 1, 0, 1 }, new[] { job.processedFiles, job.succeededFiles, job.failedFiles });
+            Assert.NotEmpty(job.lastError);
+            AsyncTask logged = File.ReadAllLines(GlobalConfig.GetTransactionLogFileName(DateTime.Now))
+                .Select(line => MessageEncoder.DecodeAsyncTask(line, true)).Last(task => task.LocalFileName == file);
+            Assert.Equal(TaskState.Failed, logged.State);
+        }
+    }
+}
