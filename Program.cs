@@ -34,6 +34,9 @@ namespace ZalvaVia
                 WCFServer.Stop();
                 notifyIcon.Visible = false;
                 Application.Exit();
+                // Mono's Application.Exit ends only the innermost message loop, that of an open
+                // Job Manager or Task Viewer, so the process is ended here.
+                Environment.Exit(0);
             });
             notifyIcon.Visible = true;
             // The menu's window ties it to this thread, where MessageServer changes the icon.

@@ -20,6 +20,12 @@ namespace ZalvaVia.Tests
         public ProgramFixture()
         {
             Directory.CreateDirectory(Root);
+            // Mono writes the event log as files only with MONO_EVENTLOG_TYPE=local:<folder>.
+            if (Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE") == null)
+            {
+                Directory.CreateDirectory(Path.Combine(Root, "eventlog"));
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Root, "eventlog"));
+            }
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZalvaViaSettings.xml"), Path.Combine(Root, "ZalvaViaSettings.xml"));
             GlobalConfig.ConfigFileName = Path.Combine(Root, "ZalvaViaSettings.xml");
             GlobalConfig.LoadConfigInfo();

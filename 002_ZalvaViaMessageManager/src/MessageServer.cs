@@ -14,6 +14,8 @@ namespace ZalvaVia.MessageManager
         public static ShowTaskStatusDlgt showTaskStatusDlgt = null;
         private static List<String> registeredClients = new List<String>();
         static AutoResetEvent autoEvent = new AutoResetEvent(false);
+        // wakes the icon animation; autoEvent wakes the status thread alone, or a status waits for its time-out
+        static AutoResetEvent animationEvent = new AutoResetEvent(false);
         static Thread updateNotificationThread = null;
         static Thread updateInprogressThread = null;
         static int retryConnection = 0; //in case registered client has been exited but did deregistered 
@@ -53,7 +55,7 @@ namespace ZalvaVia.MessageManager
         {
             while (GlobalConfig.IsRunning == true)
             {
-                autoEvent.WaitOne();
+                animationEvent.WaitOne();
 
                 // play notification animation
                 System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
@@ -217,6 +219,7 @@ namespace ZalvaVia.MessageManager
                         if (task.State == TaskState.Initialized)
                         {
                             notificationAnimateTime = 1000; // ms
+                            animationEvent.Set();
                         }
                         showTaskStatusDlgt(task);
                     }
