@@ -540,13 +540,6 @@ namespace ZalvaVia.Tasks
                             }
                         }
 
-                        // This is true when currentLogIndex is a multiple of N, so oldPage holds
-                        // the start of the current N-line block. With N=50, index 100 sets oldPage
-                        // to 100.
-                        if (currentLogIndex / maxTaskRecords * maxTaskRecords == currentLogIndex)
-                        {
-                            oldPage = currentLogIndex;
-                        }
                         if (currentLogIndex == transactionLogs.Length)
                         {
                             if (items.Count == 0 && searchText.Length == 0)
@@ -557,6 +550,14 @@ namespace ZalvaVia.Tasks
                                     currentPage = page + 1;
                                 }
                             }
+                        }
+                        // This is true when currentLogIndex is a multiple of N, so oldPage holds
+                        // the start of the current N-line block. With N=50, index 100 sets oldPage
+                        // to 100. It follows the end-of-log rewind, which goes back to the start of
+                        // the last block even when the log ends on a block boundary.
+                        if (currentLogIndex / maxTaskRecords * maxTaskRecords == currentLogIndex)
+                        {
+                            oldPage = currentLogIndex;
                         }
                         // page is refreshed after the match test, so each line is tested against
                         // the block reached before it was read.
