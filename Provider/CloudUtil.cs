@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using ZalvaVia.GlobalObjects;
 
 namespace ZalvaVia.Provider
@@ -52,8 +53,8 @@ namespace ZalvaVia.Provider
             }
             using (CloudProvider provider = CloudBroker.GetProvider(siteInfo))
             {
-                System.Collections.Generic.Dictionary<string, FileEntry> files = null;
-                System.Collections.Generic.List<FileEntry> fileArray = null, folderArray = null;
+                Dictionary<string, FileEntry> files = null;
+                List<FileEntry> fileArray = null, folderArray = null;
                 string cloudPath = string.Empty;
                 if (provider == null || !provider.GetDirFileList(siteInfo.LocalPath, false, ref cloudPath, ref files, ref fileArray, ref folderArray))
                 {

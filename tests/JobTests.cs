@@ -206,5 +206,25 @@ namespace ZalvaVia.Tests
                 .Select(line => MessageEncoder.DecodeAsyncTask(line, true)).Last(task => task.LocalFileName == file);
             Assert.Equal(TaskState.Failed, logged.State);
         }
+        [Fact]
+        public void RemoteFolderMustLieUnderTheSiteAndItsCloudMustAnswer()
+        {
+            string errInfo;
+            Assert.True(CloudUtil.TestRemotePath(program.Site, program.Site.RemotePath + "/new/folder", out errInfo));
+            Assert.False(CloudUtil.TestRemotePath(program.Site, program.Site.RemotePath + "x", out errInfo));
+            Assert.Contains("is not under", errInfo);
+
+            string cloudRoot = GlobalConfig.CloudRootFolder;
+            GlobalConfig.CloudRootFolder = Path.Combine(program.Root, "no-cloud");
+            try
+            {
+                Assert.False(CloudUtil.TestRemotePath(program.Site, program.Site.RemotePath, out errInfo));
+                Assert.Contains("doesn't answer", errInfo);
+            }
+            finally
+            {
+                GlobalConfig.CloudRootFolder = cloudRoot;
+            }
+        }
     }
 }
