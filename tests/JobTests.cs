@@ -206,6 +206,7 @@ namespace ZalvaVia.Tests
                 .Select(line => MessageEncoder.DecodeAsyncTask(line, true)).Last(task => task.LocalFileName == file);
             Assert.Equal(TaskState.Failed, logged.State);
         }
+
         [Fact]
         public void RemoteFolderMustLieUnderTheSiteAndItsCloudMustAnswer()
         {
