@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -35,6 +36,18 @@ namespace ZalvaVia.Tests
             Assert.True(ProgramFixture.WaitFor(() => job.status == JobStatus.completed), "job status " + job.status);
         }
 
+        /// <summary>
+        /// Today's transaction-log entries under a local path. A worker writes a task's line just
+        /// after the task reports its end to the job, so callers wait for them.
+        /// </summary>
+        static List<AsyncTask> Logged(string localPath)
+        {
+            string log = GlobalConfig.GetTransactionLogFileName(DateTime.Now);
+            return (File.Exists(log) ? File.ReadAllLines(log) : new string[0])
+                .Select(line => MessageEncoder.DecodeAsyncTask(line, true))
+                .Where(task => task != null && task.LocalFileName.StartsWith(localPath)).ToList();
+        }
+
         string NewFolder(out string remoteFolder)
         {
             string name = "job-" + Guid.NewGuid().ToString("N");
@@ -49,8 +62,6 @@ namespace ZalvaVia.Tests
             string local = NewFolder(out remote);
             ProgramFixture.WriteFile(Path.Combine(local, "a.txt"), "alpha");
             ProgramFixture.WriteFile(Path.Combine(local, "sub", "b.txt"), "bravo");
-            string logFile = GlobalConfig.GetTransactionLogFileName(DateTime.Now);
-            int logLines = File.Exists(logFile) ? File.ReadAllLines(logFile).Length : 0;
 
             Job job = NewJob(TaskType.Upload, local, remote);
             Run(job);
@@ -58,7 +69,7 @@ namespace ZalvaVia.Tests
             Assert.Equal("alpha", File.ReadAllText(program.CloudPath(remote + "/a.txt")));
             Assert.Equal("bravo", File.ReadAllText(program.CloudPath(remote + "/sub/b.txt")));
             Assert.Equal(new[] { 2, 2, 0, 0, 10 }, new[] { job.processedFiles, job.succeededFiles, job.skippedFiles, job.failedFiles, (int)job.transferredSize });
-            Assert.Equal(logLines + 2, File.ReadAllLines(logFile).Length);
+            Assert.True(ProgramFixture.WaitFor(() => Logged(local).Count == 2));
             Job saved = new Job();
             Assert.True(saved.LoadFromDisk(job.JobFileName));
             Assert.Equal(JobStatus.completed, saved.status);
@@ -156,6 +167,7 @@ namespace ZalvaVia.Tests
                 Job job = NewJob(TaskType.Upload, local, remote);
                 Run(job);
                 Assert.Equal(new[] { 1, 1 }, new[] { job.succeededFiles, job.skippedFiles });
+                Assert.True(ProgramFixture.WaitFor(() => Logged(local).Count == 1));
                 Assert.False(File.Exists(program.CloudPath(remote + "/j.doc")));
 
                 Assert.False(rule.IsSkipFile(text, File.GetLastWriteTime(text).AddSeconds(-1)));
@@ -193,8 +205,8 @@ namespace ZalvaVia.Tests
             lock (TaskManager.localFileNameListInTaskManager)
             {
                 Assert.True(TaskManager.AddTask(new AsyncTask(TaskType.Upload, program.Site, file, remote + "/l.txt", 4, DateTime.Now, 0, 0, "tester", "test")));
+                Assert.False(TaskManager.AddTask(new AsyncTask(TaskType.Upload, program.Site, file.ToUpper(), remote + "/l.txt", 4, DateTime.Now, 0, 0, "tester", "test")));
             }
-            Assert.False(TaskManager.AddTask(new AsyncTask(TaskType.Upload, program.Site, file.ToUpper(), remote + "/l.txt", 4, DateTime.Now, 0, 0, "tester", "test")));
             Assert.True(ProgramFixture.WaitFor(() => !TaskManager.localFileNameListInTaskManager.ContainsKey(file.ToLower())));
             Assert.False(TaskManager.completedTaskList.ContainsKey(file.ToLower()));
 
@@ -202,9 +214,8 @@ namespace ZalvaVia.Tests
             Run(job);
             Assert.Equal(new[] { 1, 0, 1 }, new[] { job.processedFiles, job.succeededFiles, job.failedFiles });
             Assert.NotEmpty(job.lastError);
-            AsyncTask logged = File.ReadAllLines(GlobalConfig.GetTransactionLogFileName(DateTime.Now))
-                .Select(line => MessageEncoder.DecodeAsyncTask(line, true)).Last(task => task.LocalFileName == file);
-            Assert.Equal(TaskState.Failed, logged.State);
+            Assert.True(ProgramFixture.WaitFor(() => Logged(file).Count == 2));
+            Assert.Equal(TaskState.Failed, Logged(file).Last().State);
         }
 
         [Fact]
