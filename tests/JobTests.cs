@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -36,18 +35,6 @@ namespace ZalvaVia.Tests
             Assert.True(ProgramFixture.WaitFor(() => job.status == JobStatus.completed), "job status " + job.status);
         }
 
-        /// <summary>
-        /// Today's transaction-log entries under a local path. A worker writes a task's line just
-        /// after the task reports its end to the job, so callers wait for them.
-        /// </summary>
-        static List<AsyncTask> Logged(string localPath)
-        {
-            string log = GlobalConfig.GetTransactionLogFileName(DateTime.Now);
-            return (File.Exists(log) ? File.ReadAllLines(log) : new string[0])
-                .Select(line => MessageEncoder.DecodeAsyncTask(line, true))
-                .Where(task => task != null && task.LocalFileName.StartsWith(localPath)).ToList();
-        }
-
         string NewFolder(out string remoteFolder)
         {
             string name = "job-" + Guid.NewGuid().ToString("N");
@@ -69,7 +56,7 @@ namespace ZalvaVia.Tests
             Assert.Equal("alpha", File.ReadAllText(program.CloudPath(remote + "/a.txt")));
             Assert.Equal("bravo", File.ReadAllText(program.CloudPath(remote + "/sub/b.txt")));
             Assert.Equal(new[] { 2, 2, 0, 0, 10 }, new[] { job.processedFiles, job.succeededFiles, job.skippedFiles, job.failedFiles, (int)job.transferredSize });
-            Assert.True(ProgramFixture.WaitFor(() => Logged(local).Count == 2));
+            Assert.True(ProgramFixture.WaitFor(() => ProgramFixture.Logged(local).Count == 2));
             Job saved = new Job();
             Assert.True(saved.LoadFromDisk(job.JobFileName));
             Assert.Equal(JobStatus.completed, saved.status);
@@ -167,7 +154,7 @@ namespace ZalvaVia.Tests
                 Job job = NewJob(TaskType.Upload, local, remote);
                 Run(job);
                 Assert.Equal(new[] { 1, 1 }, new[] { job.succeededFiles, job.skippedFiles });
-                Assert.True(ProgramFixture.WaitFor(() => Logged(local).Count == 1));
+                Assert.True(ProgramFixture.WaitFor(() => ProgramFixture.Logged(local).Count == 1));
                 Assert.False(File.Exists(program.CloudPath(remote + "/j.doc")));
 
                 Assert.False(rule.IsSkipFile(text, File.GetLastWriteTime(text).AddSeconds(-1)));
@@ -214,8 +201,8 @@ namespace ZalvaVia.Tests
             Run(job);
             Assert.Equal(new[] { 1, 0, 1 }, new[] { job.processedFiles, job.succeededFiles, job.failedFiles });
             Assert.NotEmpty(job.lastError);
-            Assert.True(ProgramFixture.WaitFor(() => Logged(file).Count == 2));
-            Assert.Equal(TaskState.Failed, Logged(file).Last().State);
+            Assert.True(ProgramFixture.WaitFor(() => ProgramFixture.Logged(file).Count == 2));
+            Assert.Equal(TaskState.Failed, ProgramFixture.Logged(file).Last().State);
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 using ZalvaVia.GlobalObjects;
@@ -57,6 +59,21 @@ namespace ZalvaVia.Tests
                 Thread.Sleep(50);
             }
             return condition();
+        }
+
+        /// <summary>
+        /// Today's transaction-log entries under a local path, read under the lock its writers
+        /// hold. A worker writes a task's line just after the task reports its end, so callers wait.
+        /// </summary>
+        public static List<AsyncTask> Logged(string localPath)
+        {
+            string log = GlobalConfig.GetTransactionLogFileName(DateTime.Now);
+            lock (TaskManager.completedTaskList)
+            {
+                return (File.Exists(log) ? File.ReadAllLines(log) : new string[0])
+                    .Select(line => MessageEncoder.DecodeAsyncTask(line, true))
+                    .Where(task => task != null && task.LocalFileName.StartsWith(localPath)).ToList();
+            }
         }
 
         public void Dispose()

@@ -41,24 +41,24 @@ namespace ZalvaVia.Tests
                 Assert.True(UploadTaskManager.AddUploadFileInfo("tester", "editor", added));
                 UploadTaskManager.ProcessBatchFile();
 
-                Assert.True(ProgramFixture.WaitFor(() => !File.Exists(batch) && Logged(included).Count > 0 && Logged(added).Count > 0));
+                Assert.True(ProgramFixture.WaitFor(() => !File.Exists(batch) && ProgramFixture.Logged(included).Count > 0 && ProgramFixture.Logged(added).Count > 0));
 
                 string remote = program.Site.RemotePath + "/" + name;
-                AsyncTask task = Assert.Single(Logged(included));
+                AsyncTask task = Assert.Single(ProgramFixture.Logged(included));
                 Assert.Equal(TaskState.Succeeded, task.State);
                 Assert.Equal(remote + "/sub/a.txt", task.RemoteFileName);
                 Assert.Equal("system", task.ProcessName);
                 Assert.Equal(File.ReadAllText(included), File.ReadAllText(program.CloudPath(remote + "/sub/a.txt")));
 
-                task = Assert.Single(Logged(added));
+                task = Assert.Single(ProgramFixture.Logged(added));
                 Assert.Equal(TaskState.Succeeded, task.State);
                 Assert.Equal(remote + "/c.txt", task.RemoteFileName);
                 Assert.Equal("tester", task.UserName);
                 Assert.Equal("editor", task.ProcessName);
                 Assert.Equal(File.ReadAllText(added), File.ReadAllText(program.CloudPath(remote + "/c.txt")));
 
-                Assert.Empty(Logged(excluded));
-                Assert.Empty(Logged(outside));
+                Assert.Empty(ProgramFixture.Logged(excluded));
+                Assert.Empty(ProgramFixture.Logged(outside));
                 Assert.False(File.Exists(program.CloudPath(remote + "/b.dat")));
                 Assert.Empty(Directory.GetFiles(GlobalConfig.CloudRootFolder, name + ".txt", SearchOption.AllDirectories));
             }
@@ -81,12 +81,12 @@ namespace ZalvaVia.Tests
                 Assert.False(UploadTaskManager.AddUploadFileInfo("tester", "editor", file));
                 Assert.Single(UploadTaskManager.waitingUploadFileInfoQueue, i => i.FileName == file);
             }
-            Assert.True(ProgramFixture.WaitFor(() => Logged(file).Count == 1));
+            Assert.True(ProgramFixture.WaitFor(() => ProgramFixture.Logged(file).Count == 1));
 
             // Once taken, the file may be queued again.
             File.WriteAllText(file, "two");
             Assert.True(UploadTaskManager.AddUploadFileInfo("tester", "editor", file));
-            Assert.True(ProgramFixture.WaitFor(() => Logged(file).Count == 2));
+            Assert.True(ProgramFixture.WaitFor(() => ProgramFixture.Logged(file).Count == 2));
             Assert.Equal("two", File.ReadAllText(program.CloudPath(program.Site.RemotePath + "/" + name + "/d.txt")));
         }
 
@@ -193,20 +193,6 @@ namespace ZalvaVia.Tests
                 Thread.Sleep(50);
             }
             throw new TimeoutException("The upload queue didn't empty.");
-        }
-
-        /// <summary>
-        /// Today's transaction-log entries of a local file, read under the lock its writers hold.
-        /// </summary>
-        static List<AsyncTask> Logged(string file)
-        {
-            string log = GlobalConfig.GetTransactionLogFileName(DateTime.Now);
-            lock (TaskManager.completedTaskList)
-            {
-                return (File.Exists(log) ? File.ReadAllLines(log) : new string[0])
-                    .Select(line => MessageEncoder.DecodeAsyncTask(line, true))
-                    .Where(task => task != null && task.LocalFileName == file).ToList();
-            }
         }
     }
 }

@@ -173,6 +173,8 @@ namespace ZalvaVia.JobManager
                     skippedFiles = 0;
                     failedFiles = 0;
                     transferredSize = 0;
+                    // Unknown until the traversal ends, so an earlier run's total can't complete this one.
+                    totalFiles = -1;
 
                     jobThread.Start();
                 }
