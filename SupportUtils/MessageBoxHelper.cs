@@ -35,12 +35,18 @@ namespace ZalvaVia.SupportUtils
         }
 
         /// <summary>
-        /// False while the list has no window, as on .NET: Mono answers true once the window of a
-        /// closed form is gone, and Invoke then throws.
+        /// While the list has no window of its own, its form answers, as on .NET: Mono answers
+        /// false there even when the form's window belongs to another thread. False when neither
+        /// has a window: Mono answers true once the window of a closed form is gone, and Invoke
+        /// then throws.
         /// </summary>
         public new bool InvokeRequired
         {
-            get { return IsHandleCreated && base.InvokeRequired; }
+            get
+            {
+                Control control = IsHandleCreated ? this : TopLevelControl;
+                return control != null && control.IsHandleCreated && control.InvokeRequired;
+            }
         }
     }
 }
