@@ -115,18 +115,20 @@ namespace ZalvaVia.Tests
             }
             Job job = NewJob(TaskType.Upload, local, remote);
 
-            // While the task lists are locked, the job is held in queueing its first task.
-            lock (TaskManager.localFileNameListInTaskManager)
+            // While the log is locked, each worker holds after its first upload and the job waits
+            // for room in the queue.
+            int queued = 2 * GlobalConfig.ServiceThreads;
+            lock (TaskManager.completedTaskList)
             {
                 job.Start();
-                Assert.True(ProgramFixture.WaitFor(() => TaskManager.waitingTaskQueue.Count > 0));
+                Assert.True(ProgramFixture.WaitFor(() => job.succeededFiles + TaskManager.waitingTaskQueue.Count == queued));
                 job.Stop();
             }
-            Assert.True(ProgramFixture.WaitFor(() => job.succeededFiles > 0 && TaskManager.waitingTaskQueue.Count == 0));
+            Assert.True(ProgramFixture.WaitFor(() => ProgramFixture.Logged(local).Count == queued));
             System.Threading.Thread.Sleep(500);
             Assert.Equal(JobStatus.stopped, job.status);
             int uploaded = Directory.GetFiles(program.CloudPath(remote)).Length;
-            Assert.InRange(uploaded, 1, 19);
+            Assert.Equal(queued, uploaded);
 
             Job saved = new Job();
             Assert.True(saved.LoadFromDisk(job.JobFileName));

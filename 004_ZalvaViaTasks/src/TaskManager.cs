@@ -198,12 +198,10 @@ namespace ZalvaVia.Tasks
                     return false;
                 }
 
-                // The task is enqueued before its name is registered and outside the lock that
-                // workers dequeue under.
-                waitingTaskQueue.Enqueue(task);
-
+                // Queued under the lock that workers dequeue under, as the queue isn't thread-safe.
                 lock (localFileNameListInTaskManager)
                 {
+                    waitingTaskQueue.Enqueue(task);
                     localFileNameListInTaskManager.Add(task.LocalFileName.ToLower(), task);
                 }
 
