@@ -105,6 +105,34 @@ namespace ZalvaVia.Tests
         }
 
         [Fact]
+        public void StoppedDeleteJobKeepsTheRestAndResumesInItsSubfolder()
+        {
+            string remote;
+            string local = NewFolder(out remote);
+            for (int i = 0; i < 20; i++)
+            {
+                ProgramFixture.WriteFile(program.CloudPath(remote + "/sub/g" + i + ".txt"), "golf " + i);
+            }
+            ProgramFixture.WriteFile(program.CloudPath(remote + "/f.txt"), "foxtrot");
+            Job job = NewJob(TaskType.Delete, string.Empty, remote);
+
+            // While the log is locked, each worker holds after its first delete.
+            lock (TaskManager.completedTaskList)
+            {
+                job.Start();
+                Assert.True(ProgramFixture.WaitFor(() => job.processedFiles >= 5));
+                job.Stop();
+            }
+            Assert.True(ProgramFixture.WaitFor(() => ProgramFixture.Logged(local).Count == job.processedFiles));
+            Assert.Equal(JobStatus.stopped, job.status);
+            Assert.Equal(20 - job.processedFiles, Directory.GetFiles(program.CloudPath(remote + "/sub")).Length);
+            Assert.StartsWith(remote + "/sub/", job.currentFile);
+
+            Run(job, true);
+            Assert.False(Directory.Exists(program.CloudPath(remote)));
+        }
+
+        [Fact]
         public void StoppedJobStaysStoppedAndResumesAfterItsCurrentFile()
         {
             string remote;
@@ -205,6 +233,32 @@ namespace ZalvaVia.Tests
             Assert.NotEmpty(job.lastError);
             Assert.True(ProgramFixture.WaitFor(() => ProgramFixture.Logged(file).Count == 2));
             Assert.Equal(TaskState.Failed, ProgramFixture.Logged(file).Last().State);
+
+            // A site whose cloud has no provider fails the task, and the file can be queued again.
+            SiteInfo noCloud = new SiteInfo { SiteName = "NoCloud", LocalPath = program.Site.LocalPath, RemotePath = "/Share", CloudProvider = "Missing" };
+            AsyncTask lost = new AsyncTask(TaskType.Upload, noCloud, file, remote + "/l.txt", 4, DateTime.Now, 0, 0, "tester", "test");
+            AsyncTask reported = null;
+            lost.TaskCompletedEvent += delegate(object sender, AsyncTask.TaskStatusChangedEventArgs e) { reported = e.Task; };
+            Assert.True(TaskManager.AddTask(lost));
+            Assert.True(ProgramFixture.WaitFor(() => ProgramFixture.Logged(file).Count == 3));
+            Assert.Same(lost, reported);
+            Assert.Equal(TaskState.Failed, lost.State);
+            Assert.False(TaskManager.localFileNameListInTaskManager.ContainsKey(file.ToLower()));
+        }
+
+        [Fact]
+        public void JobManagerLoadsTheJobsItCanReadWhenTheFolderIsGone()
+        {
+            string folder = GlobalConfig.ScheduleJobsFolder;
+            GlobalConfig.ScheduleJobsFolder = Path.Combine(program.Root, "no-jobs");
+            try
+            {
+                Assert.Null(Record.Exception(() => JobManagerForm.LoadScheduleJobsFromDisk()));
+            }
+            finally
+            {
+                GlobalConfig.ScheduleJobsFolder = folder;
+            }
         }
 
         [Fact]

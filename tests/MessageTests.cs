@@ -22,7 +22,7 @@ namespace ZalvaVia.Tests
 
         public MessageTests(ProgramFixture program) { this.program = program; }
 
-        static EventLogEntry FindLogEntry(string text)
+        static EventLogEntry FindLogEntry(string text, int milliSeconds = 5000)
         {
             EventLogEntry found = null;
             ProgramFixture.WaitFor(delegate
@@ -39,7 +39,7 @@ namespace ZalvaVia.Tests
                 }
                 catch (Exception) { } // an entry that another thread is still writing
                 return found != null;
-            }, 5000);
+            }, milliSeconds);
             Assert.True(found != null, "No event log entry holds: " + text);
             return found;
         }
@@ -54,6 +54,32 @@ namespace ZalvaVia.Tests
 
             new WCFService().SendMessage("RegisterClient|" + client);
             Assert.Equal(EventLogEntryType.Warning, FindLogEntry("Register client " + client + " already registered.").EntryType);
+        }
+
+        [Fact]
+        public void StatusesGoToTheNextClientOnceTheFirstIsDropped()
+        {
+            string first = "net.pipe://localhost/First" + Guid.NewGuid().ToString("N");
+            string second = "net.pipe://localhost/Second" + Guid.NewGuid().ToString("N");
+            MessageServer.ShowTaskStatusDlgt previous = MessageServer.showTaskStatusDlgt;
+            MessageServer.showTaskStatusDlgt = null;
+            try
+            {
+                new WCFService().SendMessage("RegisterClient|" + first);
+                new WCFService().SendMessage("RegisterClient|" + second);
+                // No client answers here, so each is dropped after its failed sends; a client
+                // registered by another test may still be ahead of them.
+                for (int i = 0; i < 400; i++)
+                {
+                    MessageServer.AddInProgressTaskStatus(new AsyncTask(TaskType.Upload, program.Site, "/local/c" + i, "/Share/c" + i, 1, DateTime.Now, 0, 0, "user", "proc"));
+                }
+                FindLogEntry("Remove client " + first + " from register list", 60000);
+                FindLogEntry("Remove client " + second + " from register list", 60000);
+            }
+            finally
+            {
+                MessageServer.showTaskStatusDlgt = previous;
+            }
         }
 
         [Fact]

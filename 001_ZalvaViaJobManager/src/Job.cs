@@ -369,29 +369,29 @@ namespace ZalvaVia.JobManager
                     }
                 }
 
-                if (!this.isResumeJob) 
+                //process folders firstly
+                foreach (GlobalObjects.FileEntry remoteFolder in localFolderArray)
                 {
-                    //process folders firstly
-                    foreach (GlobalObjects.FileEntry remoteFolder in localFolderArray)
+                    string subRemoteFolder = currentRemoteFolder + "/" + remoteFolder.FileName;
+                    // Still resuming, so the only subfolder to descend into is the one on the path
+                    // to currentFile. Every other branch was finished before the stop.
+                    if (this.isResumeJob)
                     {
-                        string subRemoteFolder = currentRemoteFolder + "/" + remoteFolder.FileName;
-                        // Always false inside this block, because the block runs only when
-                        // isResumeJob is false. Every subfolder therefore takes the else branch.
-                        if (this.isResumeJob)
+                        //need to check resume folder
+                        string folder = Path.GetDirectoryName(this.currentFile).Replace('\\', '/');
+                        if (folder.StartsWith(subRemoteFolder, StringComparison.OrdinalIgnoreCase))
                         {
-                            //need to check resume folder
-                            string folder = Path.GetDirectoryName(this.currentFile).Replace('\\', '/');
-                            if (folder.StartsWith(subRemoteFolder, StringComparison.OrdinalIgnoreCase))
-                            {
-                                ProcesDeleteFileJob(subRemoteFolder);
-                            }
-                        }
-                        else
-                        {                            
                             ProcesDeleteFileJob(subRemoteFolder);
                         }
                     }
+                    else
+                    {                            
+                        ProcesDeleteFileJob(subRemoteFolder);
+                    }
+                }
 
+                if (!this.isResumeJob) 
+                {
                     //process files 
                     //process file list
                     foreach (GlobalObjects.FileEntry remoteFile in localFileArray)
@@ -427,7 +427,9 @@ namespace ZalvaVia.JobManager
                         }
                     }
 
-                    //process it self
+                    //process it self, unless the job stopped in its subfolders or files
+                    if (isJobStopped())
+                        return;
                     processedFiles += 1;                    
                     // The trailing "/" marks the folder itself as the target of this delete task.
                     DeleteFile(localFolder, currentRemoteFolder + "/");

@@ -359,13 +359,10 @@ namespace ZalvaVia.JobManager
                 }
                 else
                 {
-                    // The remote folder always comes from the local path's mapping. This replaces
-                    // any typed remote folder and can blank it when there is no mapping.
+                    // The remote folder box always takes the local path's mapping. This replaces
+                    // any typed remote folder and can blank it when there is no mapping; the job
+                    // itself takes the box's value on Apply.
                     string remoteFolder = GetRemoteFolder(localPath);
-                    if (job != null)
-                    {
-                        job.remoteFolder = remoteFolder;
-                    }
                     textBox_LocalFolder.Text = localPath;
                     textBox_RemoteFolder.Text = remoteFolder;
                 }

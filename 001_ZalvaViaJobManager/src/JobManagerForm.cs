@@ -215,9 +215,8 @@ namespace ZalvaVia.JobManager
             {
                 string log = "Load schedule jobs failed with error:" + e.Message;
                 EventManager.WriteMessage(136, "Load schedule job", EventLevel.Error, log);
-                // Any failure, including a missing folder, aborts the rest of the load and
-                // propagates to the caller, such as the constructor.
-                throw new Exception(log);
+                // Any failure, including a missing folder, aborts the rest of the load. The jobs
+                // read so far stay, so the form that loads them from its static field still opens.
             }
         }
 

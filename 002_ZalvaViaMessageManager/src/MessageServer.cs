@@ -67,11 +67,13 @@ namespace ZalvaVia.MessageManager
                     {
                         if (assemblyResourceNames[i].EndsWith(".ico"))
                         {
-                            System.IO.Stream iconStream = assembly.GetManifestResourceStream(assemblyResourceNames[i]);
-                            if (iconStream != null && notifyIcon_fileAgent != null)
+                            using (System.IO.Stream iconStream = assembly.GetManifestResourceStream(assemblyResourceNames[i]))
                             {
-                                // use embedded icon resource
-                                SetNotifyIcon(new System.Drawing.Icon(iconStream));
+                                if (iconStream != null && notifyIcon_fileAgent != null)
+                                {
+                                    // use embedded icon resource
+                                    SetNotifyIcon(new System.Drawing.Icon(iconStream));
+                                }
                             }
 
                             Thread.Sleep(sleepInterval);
@@ -81,36 +83,47 @@ namespace ZalvaVia.MessageManager
                 }
 
                 // reset to non-animation icon
-                System.IO.Stream nonAnimateIconStream = assembly.GetManifestResourceStream("ZalvaVia.MessageManager.Resources.cloudservice.ico");
-                if (nonAnimateIconStream != null && notifyIcon_fileAgent != null)
+                using (System.IO.Stream nonAnimateIconStream = assembly.GetManifestResourceStream("ZalvaVia.MessageManager.Resources.cloudservice.ico"))
                 {
-                    // use embedded icon resource
-                    SetNotifyIcon(new System.Drawing.Icon(nonAnimateIconStream));
+                    if (nonAnimateIconStream != null && notifyIcon_fileAgent != null)
+                    {
+                        // use embedded icon resource
+                        SetNotifyIcon(new System.Drawing.Icon(nonAnimateIconStream));
+                    }
                 }
             }
         }
 
         // The tray icon is changed on the thread that shows it, the one its menu runs on: Mono's
-        // tray window breaks when another thread changes it.
+        // tray window breaks when another thread changes it. The icon it replaces is released.
         private static void SetNotifyIcon(System.Drawing.Icon icon)
         {
             notifyIcon_fileAgent.ContextMenuStrip.BeginInvoke(new System.Windows.Forms.MethodInvoker(delegate
             {
+                System.Drawing.Icon replaced = notifyIcon_fileAgent.Icon;
                 notifyIcon_fileAgent.Icon = icon;
+                if (replaced != null)
+                {
+                    replaced.Dispose();
+                }
             }));
         }
 
         public static void AddRegisteredClient(String registeredClient)
         {
-            if (!registeredClients.Contains(registeredClient))
+            // the message thread sends to, adds and removes clients under the same lock
+            lock (registeredClients)
             {
-                retryConnection = 0;
-                registeredClients.Add(registeredClient);
-                EventManager.WriteMessage(94, "AddRegisteredClient", EventLevel.Information, "Register client " + registeredClient + " to message server.");
-            }
-            else
-            {
-                EventManager.WriteMessage(50, "AddRegisteredClient", EventLevel.Warning, "Register client " + registeredClient + " already registered.");
+                if (!registeredClients.Contains(registeredClient))
+                {
+                    retryConnection = 0;
+                    registeredClients.Add(registeredClient);
+                    EventManager.WriteMessage(94, "AddRegisteredClient", EventLevel.Information, "Register client " + registeredClient + " to message server.");
+                }
+                else
+                {
+                    EventManager.WriteMessage(50, "AddRegisteredClient", EventLevel.Warning, "Register client " + registeredClient + " already registered.");
+                }
             }
         }
 
@@ -133,43 +146,51 @@ namespace ZalvaVia.MessageManager
 
         static void SendMessageToClient(String message)
         {
-            string lastError = string.Empty;
-
-            // if no register client, send to default client
-            string serverName = GlobalConfig.CloudAgent_WCF_ServerName;
-            if (registeredClients.Count > 0)
+            lock (registeredClients)
             {
-                serverName = registeredClients[0];
-            }
+                string lastError = string.Empty;
 
-            if (retryConnection < maxRetryConnection)
-            {
-                bool success = WCFClient.SendMessage(serverName, message, out lastError);
-
-                if (success == false)
+                // if no register client, send to default client
+                string serverName = GlobalConfig.CloudAgent_WCF_ServerName;
+                if (registeredClients.Count > 0)
                 {
-                    EventManager.WriteMessage(166, "DisplayInprogressTask", EventLevel.Verbose,
-                        "Send progress status to cloud agent failed." + message);
-                    retryConnection++;
-                    if (retryConnection >= maxRetryConnection)
-                    {
-                        registeredClients.Remove(serverName);
-                        EventManager.WriteMessage(152, "SendMessageToClient", EventLevel.Warning,
-                                                    "Remove client " + serverName + " from register list,remained number:" + registeredClients.Count);
-                    }
-                }
-                else
-                {
-                    // since register client is here, should clear any retry record
-                    if (registeredClients.Count == 0)
-                    {
-                        EventManager.WriteMessage(159, "SendMessageToClient", EventLevel.Warning,
-                                                    "Add client " + serverName + " to register list.");
-                        registeredClients.Add(serverName);
-                    }
-                    retryConnection = 0;
+                    serverName = registeredClients[0];
                 }
 
+                if (retryConnection < maxRetryConnection)
+                {
+                    bool success = WCFClient.SendMessage(serverName, message, out lastError);
+
+                    if (success == false)
+                    {
+                        EventManager.WriteMessage(166, "DisplayInprogressTask", EventLevel.Verbose,
+                            "Send progress status to cloud agent failed." + message);
+                        retryConnection++;
+                        if (retryConnection >= maxRetryConnection)
+                        {
+                            registeredClients.Remove(serverName);
+                            // the next registered client gets retries of its own
+                            if (registeredClients.Count > 0)
+                            {
+                                retryConnection = 0;
+                            }
+                            EventManager.WriteMessage(152, "SendMessageToClient", EventLevel.Warning,
+                                                        "Remove client " + serverName + " from register list,remained number:" + registeredClients.Count);
+                        }
+                    }
+                    else
+                    {
+                        // since register client is here, should clear any retry record
+                        if (registeredClients.Count == 0)
+                        {
+                            EventManager.WriteMessage(159, "SendMessageToClient", EventLevel.Warning,
+                                                        "Add client " + serverName + " to register list.");
+                            registeredClients.Add(serverName);
+                        }
+                        retryConnection = 0;
+                    }
+
+                }
             }
         }
 

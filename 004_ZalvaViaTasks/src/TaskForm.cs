@@ -348,8 +348,9 @@ namespace ZalvaVia.Tasks
                                 }
 
                                 string remainTime = "";
-                                // don't display 0,caculation error after completion.
-                                if (transferredOffset < task.FileSize)
+                                // don't display 0,caculation error after completion, nor a time
+                                // before any transfer rate is measured.
+                                if (transferredOffset < task.FileSize && task.TransferRate > 0)
                                 {
                                     // Bytes left divided by bytes per second: 7,340,032 bytes left
                                     // at 1,048,576 B/s gives 7, shown as "/ 7s".

@@ -191,16 +191,17 @@ namespace ZalvaVia.Tasks
 
             try
             {
-                // already in the task queue
-                if (localFileNameListInTaskManager.ContainsKey(task.LocalFileName.ToLower()))
-                {
-                    EventManager.WriteMessage(210, "AddTask", EventLevel.Debug, "file name " + task.LocalFileName + " already in task queue,skip it.");
-                    return false;
-                }
-
-                // Queued under the lock that workers dequeue under, as the queue isn't thread-safe.
+                // Checked and queued under the lock that workers dequeue under, as neither the
+                // name list nor the queue is thread-safe.
                 lock (localFileNameListInTaskManager)
                 {
+                    // already in the task queue
+                    if (localFileNameListInTaskManager.ContainsKey(task.LocalFileName.ToLower()))
+                    {
+                        EventManager.WriteMessage(210, "AddTask", EventLevel.Debug, "file name " + task.LocalFileName + " already in task queue,skip it.");
+                        return false;
+                    }
+
                     waitingTaskQueue.Enqueue(task);
                     localFileNameListInTaskManager.Add(task.LocalFileName.ToLower(), task);
                 }
@@ -221,13 +222,12 @@ namespace ZalvaVia.Tasks
         public static void ProcessTask(AsyncTask asyncTask)
         {
             // This version has no null check on the provider, unlike
-            // UploadTaskManager.ProcessTask. Any exception goes up to the worker loop's catch.
-            CloudProvider provider = CloudBroker.GetProvider(asyncTask.SiteInfo);
-
-            provider.ProcessAsyncTask(asyncTask);
-
-            // If ProcessAsyncTask throws, this Dispose is skipped.
-            provider.Dispose();    // release used resource
+            // UploadTaskManager.ProcessTask. Any exception goes up to the worker loop, and the
+            // provider is released either way.
+            using (CloudProvider provider = CloudBroker.GetProvider(asyncTask.SiteInfo))
+            {
+                provider.ProcessAsyncTask(asyncTask);
+            }
         }
 
         /// <summary>
@@ -293,14 +293,14 @@ namespace ZalvaVia.Tasks
                     }
 
                     // Count is read without a lock, so another worker may empty the queue first;
-                    // in that case Dequeue throws and the outer catch logs it.
+                    // it is read again under the lock, and an empty queue gives no task.
                     while (waitingTaskQueue.Count > 0 && GlobalConfig.IsRunning)
                     {
                         // async task is processed from head
                         AsyncTask task = null;
                         lock (localFileNameListInTaskManager)
                         {
-                            task = waitingTaskQueue.Dequeue();
+                            task = waitingTaskQueue.Count > 0 ? waitingTaskQueue.Dequeue() : null;
 
                             if (task != null)
                             {
@@ -321,7 +321,19 @@ namespace ZalvaVia.Tasks
                         
                         if (task != null)
                         {
-                            ProcessTask(task);
+                            try
+                            {
+                                ProcessTask(task);
+                            }
+                            catch (Exception e)
+                            {
+                                // A task that can't be processed ends as failed, so it still
+                                // leaves the in-progress list and its file can be queued again.
+                                task.LastError = e.Message;
+                                task.State = TaskState.Failed;
+                                task.RaiseTaskCompletedEvent();
+                                EventManager.WriteMessage(180, "ProcessAsyncTask", EventLevel.Error, "Process async task failed with error:" + e.Message);
+                            }
                             // Each worker handles its task synchronously, so the same thread moves
                             // it to the completed list once it finishes.
                             ProcessCompletedTask(task);
@@ -341,7 +353,8 @@ namespace ZalvaVia.Tasks
 
         public static AsyncTask GetInProgressTask(string taskId)
         {
-            lock (inProgressTaskList)
+            // The lock that the workers hold while they add and remove in-progress tasks.
+            lock (localFileNameListInTaskManager)
             {
                 if (inProgressTaskList.ContainsKey(taskId))
                 {

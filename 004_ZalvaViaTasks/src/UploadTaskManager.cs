@@ -73,11 +73,12 @@ namespace ZalvaVia.Tasks
                     return;
                 }
 
-                provider.ProcessAsyncTask(asyncTask);
-
-                // Dispose is skipped if ProcessAsyncTask throws. The exception is logged and the
-                // caller still calls ProcessCompletedTask.
-                provider.Dispose();    // release used resource
+                // The provider is released even if ProcessAsyncTask throws. The exception is
+                // logged and the caller still calls ProcessCompletedTask.
+                using (provider)
+                {
+                    provider.ProcessAsyncTask(asyncTask);
+                }
             }
             catch (Exception e)
             {
@@ -160,13 +161,6 @@ namespace ZalvaVia.Tasks
 
         public static bool AddUploadFileInfo(string userName, string processName, string fileName)
         {
-            // file is already in queue and update in queue
-            if (localFileNameListInTaskManager.ContainsKey(fileName.ToLower()))
-            {
-                EventManager.WriteMessage(185, "AddUploadFileInfo", EventLevel.Debug, "File name " + fileName + " already in queue, skip this file upload this time.");
-                return false;
-            }
-
             if (numberOfUploadTaskThreads == 0)
             {
                 return false;
@@ -179,6 +173,14 @@ namespace ZalvaVia.Tasks
 
             lock (waitingUploadFileInfoQueue)
             {
+                // file is already in queue and update in queue; checked under the lock that
+                // guards the list, as in LoadUploadFileList
+                if (localFileNameListInTaskManager.ContainsKey(fileName.ToLower()))
+                {
+                    EventManager.WriteMessage(185, "AddUploadFileInfo", EventLevel.Debug, "File name " + fileName + " already in queue, skip this file upload this time.");
+                    return false;
+                }
+
                 waitingUploadFileInfoQueue.Enqueue(uploadFileInfo);
                 localFileNameListInTaskManager.Add(fileName.ToLower(), uploadFileInfo);
             }
