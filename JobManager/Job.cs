@@ -123,7 +123,7 @@ namespace ZalvaVia.JobManager
                         ProcessUploadJob(localFolder);
                         break;                    
                     case GlobalObjects.TaskType.Delete:
-                        ProcesDeleteFileJob(remoteFolder);
+                        ProcessDeleteFileJob(remoteFolder);
                       break;
                 }
                 //update totalProcessed file
@@ -311,7 +311,7 @@ namespace ZalvaVia.JobManager
             }            
         }
 
-        void ProcesDeleteFileJob(string currentRemoteFolder) {
+        void ProcessDeleteFileJob(string currentRemoteFolder) {
             try
             {
                 //check status, if it's stopped or failed, return
@@ -341,14 +341,14 @@ namespace ZalvaVia.JobManager
                 }
                 
 
-                Dictionary<string, GlobalObjects.FileEntry> localFileList = new Dictionary<string, GlobalObjects.FileEntry>();
-                List<GlobalObjects.FileEntry> localFileArray = null;
-                List<GlobalObjects.FileEntry> localFolderArray = null;
-                string localPath = string.Empty;
+                Dictionary<string, GlobalObjects.FileEntry> cloudFileList = new Dictionary<string, GlobalObjects.FileEntry>();
+                List<GlobalObjects.FileEntry> cloudFileArray = null;
+                List<GlobalObjects.FileEntry> cloudFolderArray = null;
+                string cloudPath = string.Empty;
 
                 // The local path derived above is what gets passed as the listing path. The
                 // returned files and folders are treated as remote entries.
-                bool ret = this.cloudProvider.GetDirFileList(localFolder, true, ref localPath, ref localFileList, ref localFileArray, ref localFolderArray);
+                bool ret = this.cloudProvider.GetDirFileList(localFolder, true, ref cloudPath, ref cloudFileList, ref cloudFileArray, ref cloudFolderArray);
                 if (ret == false)
                 {
                     GlobalObjects.EventManager.WriteMessage(310, "ProcesDeleteFileJob", GlobalObjects.EventLevel.Warning,  "GetDirFileList for " + currentRemoteFolder + ",because it can't get the file list from cloud server " + siteInfo.SiteName);
@@ -370,7 +370,7 @@ namespace ZalvaVia.JobManager
                 }
 
                 //process folders firstly
-                foreach (GlobalObjects.FileEntry remoteFolder in localFolderArray)
+                foreach (GlobalObjects.FileEntry remoteFolder in cloudFolderArray)
                 {
                     string subRemoteFolder = currentRemoteFolder + "/" + remoteFolder.FileName;
                     // Still resuming, so the only subfolder to descend into is the one on the path
@@ -381,12 +381,12 @@ namespace ZalvaVia.JobManager
                         string folder = Path.GetDirectoryName(this.currentFile).Replace('\\', '/');
                         if (folder.StartsWith(subRemoteFolder, StringComparison.OrdinalIgnoreCase))
                         {
-                            ProcesDeleteFileJob(subRemoteFolder);
+                            ProcessDeleteFileJob(subRemoteFolder);
                         }
                     }
                     else
                     {                            
-                        ProcesDeleteFileJob(subRemoteFolder);
+                        ProcessDeleteFileJob(subRemoteFolder);
                     }
                 }
 
@@ -394,7 +394,7 @@ namespace ZalvaVia.JobManager
                 {
                     //process files 
                     //process file list
-                    foreach (GlobalObjects.FileEntry remoteFile in localFileArray)
+                    foreach (GlobalObjects.FileEntry remoteFile in cloudFileArray)
                     {                        
                         if (isJobStopped())
                             return;
@@ -466,14 +466,14 @@ namespace ZalvaVia.JobManager
                 siteInfo = CloudUtil.GetSiteInfoBySiteName(this.siteName);
                 // The listing path is built from the site's LocalPath plus the relative part. It
                 // is not taken from currentRemoteFolder.
-                string remotePath = System.IO.Path.Combine(siteInfo.LocalPath, downloadFolder);
+                string listingPath = System.IO.Path.Combine(siteInfo.LocalPath, downloadFolder);
 
-                Dictionary<string, GlobalObjects.FileEntry> localFileList = new Dictionary<string, GlobalObjects.FileEntry>();
-                List<GlobalObjects.FileEntry> localFileArray = null;
-                List<GlobalObjects.FileEntry> localFolderArray = null;
-                string localPath = string.Empty;
+                Dictionary<string, GlobalObjects.FileEntry> cloudFileList = new Dictionary<string, GlobalObjects.FileEntry>();
+                List<GlobalObjects.FileEntry> cloudFileArray = null;
+                List<GlobalObjects.FileEntry> cloudFolderArray = null;
+                string cloudPath = string.Empty;
 
-                bool ret = this.cloudProvider.GetDirFileList(remotePath, true, ref localPath, ref localFileList, ref localFileArray, ref localFolderArray);
+                bool ret = this.cloudProvider.GetDirFileList(listingPath, true, ref cloudPath, ref cloudFileList, ref cloudFileArray, ref cloudFolderArray);
                 if (ret == false)
                 {
                     GlobalObjects.EventManager.WriteMessage(457, "ProcessDownloadFileJob", GlobalObjects.EventLevel.Warning,  "GetDirFileList for " + currentRemoteFolder + ",because it can't get the file list from cloud server " + siteInfo.SiteName);
@@ -498,7 +498,7 @@ namespace ZalvaVia.JobManager
                 if (!this.isResumeJob)
                 {                    
                     //process file list
-                    foreach (GlobalObjects.FileEntry remoteFile in localFileArray)
+                    foreach (GlobalObjects.FileEntry remoteFile in cloudFileArray)
                     {                        
                         if (isJobStopped())
                             return;
@@ -550,7 +550,7 @@ namespace ZalvaVia.JobManager
                     }
                 }
                 //process folders
-                foreach (GlobalObjects.FileEntry remoteFolder in localFolderArray)
+                foreach (GlobalObjects.FileEntry remoteFolder in cloudFolderArray)
                 {
                     string subRemoteFolder = currentRemoteFolder + "/" + remoteFolder.FileName;
                     // Still resuming, so the only subfolder to descend into is the one on the path

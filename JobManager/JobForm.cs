@@ -320,8 +320,8 @@ namespace ZalvaVia.JobManager
             {
                 string bucketId = string.Empty;
                 string remoteFolder = string.Empty;
-                SiteInfo getSiteInfo = CloudUtil.GetSiteInfoByLocalPath(localPath);
-                if (getSiteInfo == null)
+                SiteInfo siteInfo = CloudUtil.GetSiteInfoByLocalPath(localPath);
+                if (siteInfo == null)
                 {
                     EventManager.WriteMessage((int)ErrEventID.EVENT_ID_INVALID_ARGUMENT,
                         "GetRemoteFolder",
@@ -329,7 +329,7 @@ namespace ZalvaVia.JobManager
                         "There are no cloud mapping folder for local folder " + localPath);
                     return remoteFolder;
                 }
-                CloudUtil.GetMappingInfo(getSiteInfo,
+                CloudUtil.GetMappingInfo(siteInfo,
                     localPath,
                     out bucketId,
                     out remoteFolder);

@@ -140,7 +140,7 @@ namespace ZalvaVia.JobManager
             }
         }
 
-        #region custime listview columns
+        #region custom listview columns
         /// <summary>
         /// Initialize the list view
         /// </summary>
@@ -564,9 +564,8 @@ namespace ZalvaVia.JobManager
         }
         #endregion
 
-        private void toolStripButton1_Click(object sender, EventArgs e)
+        private void toolStripButton_ResumeSelectJob_Click(object sender, EventArgs e)
         {
-            // This button is "Resume Selected Job".
             StartSelectJobs(true);
         }
 
@@ -627,7 +626,7 @@ namespace ZalvaVia.JobManager
             this.toolStripSeparator4 = new System.Windows.Forms.ToolStripSeparator();
             this.toolStripButton_StartSelectJob = new System.Windows.Forms.ToolStripButton();
             this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
-            this.toolStripButton1 = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButton_ResumeSelectJob = new System.Windows.Forms.ToolStripButton();
             this.tabControl1 = new System.Windows.Forms.TabControl();
             this.tabPage1.SuspendLayout();
             this.contextMenuStrip1.SuspendLayout();
@@ -736,7 +735,7 @@ namespace ZalvaVia.JobManager
             this.toolStripSeparator4,
             this.toolStripButton_StartSelectJob,
             this.toolStripSeparator2,
-            this.toolStripButton1});
+            this.toolStripButton_ResumeSelectJob});
             this.toolStrip1.Location = new System.Drawing.Point(3, 3);
             this.toolStrip1.Name = "toolStrip1";
             this.toolStrip1.Size = new System.Drawing.Size(1203, 25);
@@ -808,14 +807,14 @@ namespace ZalvaVia.JobManager
             this.toolStripSeparator2.Name = "toolStripSeparator2";
             this.toolStripSeparator2.Size = new System.Drawing.Size(6, 25);
             // 
-            // toolStripButton1
+            // toolStripButton_ResumeSelectJob
             // 
-            this.toolStripButton1.Image = ((System.Drawing.Image)(resources.GetObject("toolStripButton1.Image")));
-            this.toolStripButton1.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.toolStripButton1.Name = "toolStripButton1";
-            this.toolStripButton1.Size = new System.Drawing.Size(129, 22);
-            this.toolStripButton1.Text = "Resume Selected Job";
-            this.toolStripButton1.Click += new System.EventHandler(this.toolStripButton1_Click);
+            this.toolStripButton_ResumeSelectJob.Image = ((System.Drawing.Image)(resources.GetObject("toolStripButton_ResumeSelectJob.Image")));
+            this.toolStripButton_ResumeSelectJob.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.toolStripButton_ResumeSelectJob.Name = "toolStripButton_ResumeSelectJob";
+            this.toolStripButton_ResumeSelectJob.Size = new System.Drawing.Size(129, 22);
+            this.toolStripButton_ResumeSelectJob.Text = "Resume Selected Job";
+            this.toolStripButton_ResumeSelectJob.Click += new System.EventHandler(this.toolStripButton_ResumeSelectJob_Click);
             // 
             // tabControl1
             // 
@@ -869,7 +868,7 @@ namespace ZalvaVia.JobManager
         private System.Windows.Forms.ToolStripMenuItem deleteJobToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem resumeJobToolStripMenuItem;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
-        private System.Windows.Forms.ToolStripButton toolStripButton1;
+        private System.Windows.Forms.ToolStripButton toolStripButton_ResumeSelectJob;
         private ZalvaVia.SupportUtils.DoubleBufferedListView listView_ScheduleJobs;
 
         public delegate void ShowJobManagerFormDlgt();

@@ -69,7 +69,7 @@ namespace ZalvaVia.Tasks
             this.tabControl_TaskViewer.Size = new System.Drawing.Size(1197, 579);
             this.tabControl_TaskViewer.SizeMode = System.Windows.Forms.TabSizeMode.FillToRight;
             this.tabControl_TaskViewer.TabIndex = 3;
-            this.tabControl_TaskViewer.SelectedIndexChanged += new System.EventHandler(this.tabControl_Status_SelectedIndexChanged);
+            this.tabControl_TaskViewer.SelectedIndexChanged += new System.EventHandler(this.tabControl_TaskViewer_SelectedIndexChanged);
             // 
             // tabPage_WorkingTask
             // 
@@ -273,7 +273,7 @@ namespace ZalvaVia.Tasks
             this.Name = "TaskForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Task Viewer";
-            this.Activated += new System.EventHandler(this.MessageForm_Activated);
+            this.Activated += new System.EventHandler(this.TaskForm_Activated);
             this.tabControl_TaskViewer.ResumeLayout(false);
             this.tabPage_WorkingTask.ResumeLayout(false);
             this.tabPage_CompletedTask.ResumeLayout(false);

@@ -202,13 +202,13 @@ namespace ZalvaVia.Tasks
             listView_InProgressTask.Items.Clear();
         }
 
-        private void MessageForm_Activated(object sender, EventArgs e)
+        private void TaskForm_Activated(object sender, EventArgs e)
         {
             // Restores a minimized window when Activate brings it forward.
             WindowState = FormWindowState.Normal;
         }
 
-        private void tabControl_Status_SelectedIndexChanged(object sender, EventArgs e)
+        private void tabControl_TaskViewer_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (tabControl_TaskViewer.SelectedIndex == 1)
             {
@@ -287,13 +287,13 @@ namespace ZalvaVia.Tasks
             }
         }  
 
-        private void UpdateInProgessTaskItem(AsyncTask task)
+        private void UpdateInProgressTaskItem(AsyncTask task)
         {
             try
             {
                 if (listView_InProgressTask.InvokeRequired)
                 {
-                    listView_InProgressTask.Invoke(new ShowTaskStatusDlgt(UpdateInProgessTaskItem), new object[] { task });
+                    listView_InProgressTask.Invoke(new ShowTaskStatusDlgt(UpdateInProgressTaskItem), new object[] { task });
                 }
                 else
                 {                    
@@ -386,19 +386,19 @@ namespace ZalvaVia.Tasks
                                 // gives "500.00B/s".
                                 double speed = task.TransferRate;
                                 double tmp = speed / 1024d / 1024d;
-                                string txFormatted = string.Format("{0:0.00}MB/s", tmp);
+                                string speedText = string.Format("{0:0.00}MB/s", tmp);
 
                                 if (tmp < 1d)
                                 {
                                     tmp = speed / 1024d;
-                                    txFormatted = string.Format("{0:0.00}KB/s", tmp);
+                                    speedText = string.Format("{0:0.00}KB/s", tmp);
                                     if (tmp < 1d)
                                     {
                                         tmp = speed;
-                                        txFormatted = string.Format("{0:0.00}B/s", tmp);
+                                        speedText = string.Format("{0:0.00}B/s", tmp);
                                     }
                                 }
-                                viewItem.SubItems[6].Text = txFormatted;
+                                viewItem.SubItems[6].Text = speedText;
 
                                 viewItem.SubItems[7].Text = task.UserName;
                                 viewItem.SubItems[8].Text = task.ProcessName;
@@ -431,7 +431,7 @@ namespace ZalvaVia.Tasks
                     {
                         AddItemToInprogressTaskView(task);
                     }
-                    UpdateInProgessTaskItem(task);
+                    UpdateInProgressTaskItem(task);
  
                 }
             }
@@ -614,19 +614,19 @@ namespace ZalvaVia.Tasks
 
             double speed = task.TransferRate;
             double tmp = speed / 1024d / 1024d;
-            string marker = string.Format("{0:0.00}MB/s", tmp);
+            string speedText = string.Format("{0:0.00}MB/s", tmp);
             if (tmp < 1d)
             {
                 tmp = speed / 1024d;
 
-                marker = string.Format("{0:0.00}KB/s", tmp);
+                speedText = string.Format("{0:0.00}KB/s", tmp);
                 if (tmp < 1d)
                 {
                     tmp = speed;
-                    marker = string.Format("{0:0.00}B/s", tmp);
+                    speedText = string.Format("{0:0.00}B/s", tmp);
                 }
             }
-            itemText[6] = marker;
+            itemText[6] = speedText;
             itemText[7] = task.LocalFileName;
             itemText[8] = task.RemoteFileName;
             itemText[9] = task.UserName;

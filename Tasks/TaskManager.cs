@@ -151,7 +151,7 @@ namespace ZalvaVia.Tasks
             return task;
         }
 
-        public static bool IsOffsetRangeDonwnloadedInCompletedTask(string fileName, long offset, long length, out bool isWholeFileDownloaded)
+        public static bool IsOffsetRangeDownloadedInCompletedTask(string fileName, long offset, long length, out bool isWholeFileDownloaded)
         {
             AsyncTask task = null;
             bool retValue = false;
@@ -395,10 +395,10 @@ namespace ZalvaVia.Tasks
                     {
                         // Only names in exactly the yyyy-MM-dd form count as log files. SortedList
                         // keeps them in date order, oldest first.
-                        DateTime dataTimeName = DateTime.ParseExact(name, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                        DateTime logDate = DateTime.ParseExact(name, "yyyy-MM-dd", CultureInfo.InvariantCulture);
                         // Two files with the same date but different extensions make Add throw.
                         // The catch then deletes the second of them.
-                        list.Add(dataTimeName, file);
+                        list.Add(logDate, file);
                     }
                     // file name isn't dataTime format.
                     catch

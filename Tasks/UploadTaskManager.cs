@@ -258,13 +258,13 @@ namespace ZalvaVia.Tasks
                     return retValue;
                 }
 
-                FileStream fileStrea = null;
+                FileStream fileStream = null;
                 BinaryReader binaryReader = null;
 
                 try
                 {
-                    fileStrea = new FileStream(changedFile, FileMode.Open, FileAccess.Read, FileShare.Read);
-                    binaryReader = new BinaryReader(fileStrea);
+                    fileStream = new FileStream(changedFile, FileMode.Open, FileAccess.Read, FileShare.Read);
+                    binaryReader = new BinaryReader(fileStream);
                 }
                 catch (Exception e)
                 {
@@ -276,11 +276,11 @@ namespace ZalvaVia.Tasks
 
                 try
                 {
-                    while (fileStrea.Position < fileStrea.Length)
+                    while (fileStream.Position < fileStream.Length)
                     {
                         // Each record starts with a 4-byte length. A tail shorter than that ends
                         // the batch without an error, and the file is still deleted.
-                        if (fileStrea.Length - fileStrea.Position < Marshal.SizeOf(typeof(UInt32)))
+                        if (fileStream.Length - fileStream.Position < Marshal.SizeOf(typeof(UInt32)))
                         {
                             break;
                         }
@@ -288,7 +288,7 @@ namespace ZalvaVia.Tasks
                         // record length
                         int dataLength = binaryReader.ReadInt32();
 
-                        if (fileStrea.Length - fileStrea.Position < (dataLength - Marshal.SizeOf(typeof(UInt32))))
+                        if (fileStream.Length - fileStream.Position < (dataLength - Marshal.SizeOf(typeof(UInt32))))
                         {
                             break;
                         }
@@ -343,9 +343,9 @@ namespace ZalvaVia.Tasks
                 }
                 finally
                 {
-                    if (fileStrea != null)
+                    if (fileStream != null)
                     {
-                        fileStrea.Close();
+                        fileStream.Close();
                     }
 
                     // delete the changedFile once it is loaded
