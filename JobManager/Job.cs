@@ -648,7 +648,7 @@ namespace ZalvaVia.JobManager
                             // provider fills the dictionary with lower-case keys.
                             if (cloudFileList.ContainsKey(Path.GetFileName(fileName).ToLower()))
                             {
-                                GlobalObjects.FileEntry cloudFile = (GlobalObjects.FileEntry)cloudFileList[Path.GetFileName(fileName).ToLower()];
+                                GlobalObjects.FileEntry cloudFile = cloudFileList[Path.GetFileName(fileName).ToLower()];
                                 fileSyncDate = DateTime.FromFileTime(cloudFile.LastWriteTime);
                             }
                             UploadFile(fileName, fileSyncDate);
@@ -732,22 +732,18 @@ namespace ZalvaVia.JobManager
                     xmlTextWriter.WriteStartDocument();
                     xmlTextWriter.WriteStartElement("Job");
 
-                    //--first
                     xmlTextWriter.WriteStartElement("Id");
                     xmlTextWriter.WriteString(this.jobId);
                     xmlTextWriter.WriteEndElement();
 
-                    //--second
                     xmlTextWriter.WriteStartElement("Name");
                     xmlTextWriter.WriteString(this.name);
                     xmlTextWriter.WriteEndElement();
 
-                    //--third
                     xmlTextWriter.WriteStartElement("Type");
                     xmlTextWriter.WriteString(this.jobType.ToString());
                     xmlTextWriter.WriteEndElement();
 
-                    //--forth
                     xmlTextWriter.WriteStartElement("Status");
                     xmlTextWriter.WriteString(this.status.ToString());
                     xmlTextWriter.WriteEndElement();
@@ -772,56 +768,45 @@ namespace ZalvaVia.JobManager
                     xmlTextWriter.WriteString(this.currentFile);
                     xmlTextWriter.WriteEndElement();          
 
-                    //--fifth
                     xmlTextWriter.WriteStartElement("StartTime");
                     // Written with a fixed pattern so DecodeStringToJob can read it back with
                     // ParseExact and the invariant culture.
                     xmlTextWriter.WriteString(this.startTime.ToString("yyyy-MM-ddTHH:mm:ss.fff"));
                     xmlTextWriter.WriteEndElement();
 
-                    //--sixth
                     xmlTextWriter.WriteStartElement("StopTime");
                     xmlTextWriter.WriteString(this.stopTime.ToString("yyyy-MM-ddTHH:mm:ss.fff"));
                     xmlTextWriter.WriteEndElement();
 
-                    //--seventh
                     xmlTextWriter.WriteStartElement("ProcessedFiles");
                     xmlTextWriter.WriteString(this.processedFiles.ToString());
                     xmlTextWriter.WriteEndElement();
 
-                    //--eighth
                     xmlTextWriter.WriteStartElement("SucceededFiles");
                     xmlTextWriter.WriteString(this.succeededFiles.ToString());
                     xmlTextWriter.WriteEndElement();
 
-                    //--ninth
                     xmlTextWriter.WriteStartElement("SkippedFiles");
                     xmlTextWriter.WriteString(this.skippedFiles.ToString());
                     xmlTextWriter.WriteEndElement();
 
-                    //--tenth
                     xmlTextWriter.WriteStartElement("FailedFiles");
                     xmlTextWriter.WriteString(this.failedFiles.ToString());
                     xmlTextWriter.WriteEndElement();
 
-                    //--twelfth
                     xmlTextWriter.WriteStartElement("TransferredSize");
                     xmlTextWriter.WriteString(this.transferredSize.ToString());
                     xmlTextWriter.WriteEndElement();
                 
-                    //--thirteen
                     xmlTextWriter.WriteStartElement("TransactionTimes");
                     foreach (KeyValuePair<DateTime, DateTime> de in transactionTimes)
                     {
-                        DateTime StartTime = de.Key;
-                        DateTime StopTime = de.Value;
-
                         xmlTextWriter.WriteStartElement("TransactionTime");
 
                         // StartTime must stay the first attribute and StopTime the second, because
                         // the decoder reads them by index.
-                        xmlTextWriter.WriteAttributeString("StartTime", StartTime.ToString("yyyy-MM-ddTHH:mm:ss.fff"));
-                        xmlTextWriter.WriteAttributeString("StopTime", StopTime.ToString("yyyy-MM-ddTHH:mm:ss.fff"));
+                        xmlTextWriter.WriteAttributeString("StartTime", de.Key.ToString("yyyy-MM-ddTHH:mm:ss.fff"));
+                        xmlTextWriter.WriteAttributeString("StopTime", de.Value.ToString("yyyy-MM-ddTHH:mm:ss.fff"));
 
                         xmlTextWriter.WriteEndElement();
                     }
@@ -954,7 +939,7 @@ namespace ZalvaVia.JobManager
             return retVal;
         }
 
-        #region LCP
+        #region Filter rule
 
         /// <summary>
         /// Loads the rule named filterRuleName once and caches it. This returns null while that
@@ -1044,8 +1029,6 @@ namespace ZalvaVia.JobManager
                 remoteFileName = remoteFileName.Replace('\\', '/');
 
 
-                string userName = System.Environment.UserName;
-                string userComment = "Job:" + this.name;
                 GlobalObjects.AsyncTask task = new GlobalObjects.AsyncTask(
                     GlobalObjects.TaskType.Upload,
                     this.siteInfo,
@@ -1053,7 +1036,7 @@ namespace ZalvaVia.JobManager
                     remoteFileName,
                     localFile.Length,
                     localFile.CreationTime,
-                    localFile.Attributes, 0, userName, userComment);
+                    localFile.Attributes, 0, System.Environment.UserName, "Job:" + this.name);
                 task.TaskCompletedEvent +=
                 new EventHandler<GlobalObjects.AsyncTask.TaskStatusChangedEventArgs>(this.TaskStatusUpdated);
 

@@ -304,8 +304,7 @@ namespace ZalvaVia.JobManager
             catch (Exception exp)
             {
                 MessageBoxHelper.PrepToCenterMessageBoxOnForm(this);
-                string message = "Update job failed with error " + exp.Message;
-                MessageBox.Show(message, "Update job", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show("Update job failed with error " + exp.Message, "Update job", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
         }
@@ -353,8 +352,7 @@ namespace ZalvaVia.JobManager
                 // thread, so the else branch only ever runs there.
                 if (this.textBox_LocalFolder.InvokeRequired)
                 {
-                    SetLocalFileDialogDlgt SetLocalFileDlgt = new SetLocalFileDialogDlgt(SetLocalFolder);
-                    this.textBox_LocalFolder.Invoke(SetLocalFileDlgt,
+                    this.textBox_LocalFolder.Invoke(new SetLocalFileDialogDlgt(SetLocalFolder),
                         new object[] { localPath });
                 }
                 else

@@ -135,7 +135,7 @@ namespace ZalvaVia.JobManager
             {
                 // A refresh follows both a signal and a timeout, so closing the form or setting
                 // autoEvent forces an immediate refresh.
-                int i = WaitHandle.WaitAny(events, 1000);    // For each second
+                WaitHandle.WaitAny(events, 1000);    // For each second
                 ReFreshScheduleJobsView();
             }
         }
@@ -326,7 +326,6 @@ namespace ZalvaVia.JobManager
                 {
                     // Need to add new items the the ListView
                     string[] tmpLine = new string[this.listView_ScheduleJobs.Columns.Count];
-                    int itemIndex = this.listView_ScheduleJobs.Items.Count;
                     int colIndex = 0;
                     tmpLine[colIndex++] = job.name;
                     tmpLine[colIndex++] = job.jobType.ToString();

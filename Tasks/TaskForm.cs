@@ -78,13 +78,7 @@ namespace ZalvaVia.Tasks
                 searchText = "^" + Regex.Escape(searchText).Replace("\\*", ".*").Replace("\\?", ".") + "$";
             }
             // Pattern and input are both lowercased to make the match case-insensitive.
-            Regex r = new Regex(searchText.ToLower());
-            bool Match = r.IsMatch(s.ToLower());
-            if (Match)
-            {
-                return Match;
-            }
-            return false;
+            return new Regex(searchText.ToLower()).IsMatch(s.ToLower());
         }
 
         public TaskForm()
@@ -180,10 +174,6 @@ namespace ZalvaVia.Tasks
 
     private void listView_CompletedTask_Scroll(object sender, ScrollEventArgs e)
     {
-      switch (e.Type)
-      { 
-      
-      }
     }
 
         private void clearMessageToolStripMenuItem_Click(object sender, EventArgs e)
@@ -315,8 +305,7 @@ namespace ZalvaVia.Tasks
                                 // Removal shifts later rows down by one, so the index steps back
                                 // to revisit this position.
                                 i--;
-                                string message = "Remove in progress task list view item:" + asyncTask.LocalFileName + ",percet:" + asyncTask.Percent + ",transfer:" + asyncTask.TransferredSize + ",State:" + asyncTask.State;
-                                EventManager.WriteMessage(68, "UpdateInProgessTaskItem", EventLevel.Information, message);
+                                EventManager.WriteMessage(68, "UpdateInProgessTaskItem", EventLevel.Information, "Remove in progress task list view item:" + asyncTask.LocalFileName + ",percet:" + asyncTask.Percent + ",transfer:" + asyncTask.TransferredSize + ",State:" + asyncTask.State);
                             }
                             else if (task != null && asyncTask.TaskId.Equals(task.TaskId))
                             {
@@ -463,7 +452,6 @@ namespace ZalvaVia.Tasks
                     // One string per column makes every subitem exist before updates write up to
                     // SubItems[8].
                     string[] itemText = new string[listView_InProgressTask.Columns.Count];
-                    int itemIndex = listView_InProgressTask.Items.Count;
 
                     ProgressBar progressBar = new ProgressBar();
                     progressBar.ForeColor = Color.DarkBlue;

@@ -255,8 +255,7 @@ namespace ZalvaVia.Tasks
                         {
                             deleteTaskList.Add(q.Key);
 
-                            string message = "Remove task " + q.Value.TaskId + " from completedTaskList,Name:" + q.Value.LocalFileName;
-                            EventManager.WriteMessage(255, "ProcessAsyncTask", EventLevel.Debug, message);
+                            EventManager.WriteMessage(255, "ProcessAsyncTask", EventLevel.Debug, "Remove task " + q.Value.TaskId + " from completedTaskList,Name:" + q.Value.LocalFileName);
                         }
                     }
 
@@ -270,8 +269,7 @@ namespace ZalvaVia.Tasks
             }
             catch (Exception e)
             {
-                string message = "Remove completed task failed with error:" + e.Message;
-                EventManager.WriteMessage(269, "ProcessAsyncTask", EventLevel.Debug, message);
+                EventManager.WriteMessage(269, "ProcessAsyncTask", EventLevel.Debug, "Remove completed task failed with error:" + e.Message);
             }
         }
 
