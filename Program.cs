@@ -17,7 +17,6 @@ namespace ZalvaVia
             WCFServer.Start(GlobalConfig.CloudService_WCF_ServerName);
             TaskManager.Start();
             UploadTaskManager.Start();
-            MessageServer.showTaskStatusDlgt = TaskForm.DisplayTaskStatus;
 
             NotifyIcon notifyIcon = new NotifyIcon();
             notifyIcon.Icon = new System.Drawing.Icon(typeof(Program).Assembly.GetManifestResourceStream("ZalvaVia.MessageManager.Resources.cloudservice.ico"));
@@ -39,9 +38,11 @@ namespace ZalvaVia
                 Environment.Exit(0);
             });
             notifyIcon.Visible = true;
-            // The menu's window ties it to this thread, where MessageServer changes the icon.
+            // The menu's window ties it to this thread, where MessageServer changes the icon and
+            // shows the task statuses.
             IntPtr menuHandle = notifyIcon.ContextMenuStrip.Handle;
             MessageServer.notifyIcon_fileAgent = notifyIcon;
+            MessageServer.showTaskStatusDlgt = TaskForm.DisplayTaskStatus;
 
             Application.Run();
         }

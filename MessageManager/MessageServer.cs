@@ -109,6 +109,20 @@ namespace ZalvaVia.MessageManager
             }));
         }
 
+        // Statuses are shown on the tray's thread, which shows the Task Viewer, also before it is
+        // opened: under Mono, text is not safe on two threads at once. Without a tray they are
+        // shown on this thread.
+        private static void ShowTaskStatus(AsyncTask task)
+        {
+            System.Windows.Forms.NotifyIcon tray = notifyIcon_fileAgent;
+            if (tray == null)
+            {
+                showTaskStatusDlgt(task);
+                return;
+            }
+            tray.ContextMenuStrip.Invoke(showTaskStatusDlgt, task);
+        }
+
         public static void AddRegisteredClient(String registeredClient)
         {
             // the message thread sends to, adds and removes clients under the same lock
@@ -219,7 +233,7 @@ namespace ZalvaVia.MessageManager
                 // popup message box
                 if (ret == WaitHandle.WaitTimeout && showTaskStatusDlgt != null)
                 {
-                    showTaskStatusDlgt(null);
+                    ShowTaskStatus(null);
 
                 }
 
@@ -242,7 +256,7 @@ namespace ZalvaVia.MessageManager
                             notificationAnimateTime = 1000; // ms
                             animationEvent.Set();
                         }
-                        showTaskStatusDlgt(task);
+                        ShowTaskStatus(task);
                     }
                     else if (registeredClients.Count > 0 || retryConnection < maxRetryConnection)
                     {

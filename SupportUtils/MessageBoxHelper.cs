@@ -35,10 +35,12 @@ namespace ZalvaVia.SupportUtils
         }
 
         /// <summary>
-        /// While the list has no window of its own, its form answers, as on .NET: Mono answers
-        /// false there even when the form's window belongs to another thread. False when neither
-        /// has a window: Mono answers true once the window of a closed form is gone, and Invoke
-        /// then throws.
+        /// While the list has no window of its own, its form's window decides, as on .NET, both
+        /// whether a call is marshalled and the thread it runs on: Mono's own InvokeRequired
+        /// answers false there even when the form's window belongs to another thread, and Mono's
+        /// Invoke, which decides by that answer, would run the call on the calling thread.
+        /// InvokeRequired is false when neither has a window: Mono answers true once the window of
+        /// a closed form is gone, and Invoke then throws.
         /// </summary>
         public new bool InvokeRequired
         {
@@ -47,6 +49,11 @@ namespace ZalvaVia.SupportUtils
                 Control control = IsHandleCreated ? this : TopLevelControl;
                 return control != null && control.IsHandleCreated && control.InvokeRequired;
             }
+        }
+
+        public new object Invoke(Delegate method, params object[] args)
+        {
+            return (IsHandleCreated ? this : TopLevelControl).Invoke(method, args);
         }
     }
 }

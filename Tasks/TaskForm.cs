@@ -112,16 +112,10 @@ namespace ZalvaVia.Tasks
 
         public static void DisplayTaskView()
         {
-            // Reading Handle ties the form to the calling thread, so ShowTaskForm marshals
-            // ShowDialog back to it and the lists are changed there from then on. It is read under
-            // the Working Tasks list's lock, so a drop of rows under way on another thread ends
-            // first. ShowDialog blocks until the form closes, so it is started from a pool task to
-            // keep the caller free.
-            IntPtr handle;
-            lock (taskForm.listView_InProgressTask)
-            {
-                handle = taskForm.Handle;
-            }
+            // Reading Handle ties the form to the calling thread, the tray's, where MessageServer
+            // changes the lists, so ShowTaskForm marshals ShowDialog back to it. ShowDialog blocks
+            // until the form closes, so it is started from a pool task to keep the caller free.
+            IntPtr handle = taskForm.Handle;
             Task.Factory.StartNew(() => { ShowTaskForm(); });         
         }
 

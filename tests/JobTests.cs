@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 using ZalvaVia.GlobalObjects;
 using ZalvaVia.JobManager;
@@ -258,6 +260,28 @@ namespace ZalvaVia.Tests
             finally
             {
                 GlobalConfig.ScheduleJobsFolder = folder;
+            }
+        }
+
+        [Fact]
+        public void JobManagerListIsRefreshedThroughTheFormsWindowBeforeTheListHasOne()
+        {
+            JobManagerForm form = (JobManagerForm)typeof(JobManagerForm).GetField("jobManagerForm", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            ListView list = (ListView)typeof(JobManagerForm).GetField("listView_ScheduleJobs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            // The form's window is made on another thread, as DisplayJobForm makes it before
+            // ShowDialog makes the list's.
+            ProgramFixture.RunWindowThread(() => form);
+            Job job = NewJob(TaskType.Upload, program.Site.LocalPath, program.Site.RemotePath);
+            lock (JobManagerForm.scheduleJobs) JobManagerForm.scheduleJobs.Add(job.JobFileName, job);
+            try
+            {
+                form.ReFreshScheduleJobsView();
+                Assert.Contains(list.Items.Cast<ListViewItem>(), item => item.Tag == job);
+            }
+            finally
+            {
+                lock (JobManagerForm.scheduleJobs) JobManagerForm.scheduleJobs.Remove(job.JobFileName);
+                form.ReFreshScheduleJobsView();
             }
         }
 

@@ -106,6 +106,30 @@ namespace ZalvaVia.Tests
         }
 
         [Fact]
+        public void StatusesAreShownOnTheTraysThread()
+        {
+            NotifyIcon tray = new NotifyIcon();
+            Thread trayThread = ProgramFixture.RunWindowThread(() => tray.ContextMenuStrip = new ContextMenuStrip());
+            AsyncTask task = new AsyncTask(TaskType.Upload, program.Site, "/local/t.txt", "/Share/t.txt", 1, DateTime.Now, 0, 0, "user", "proc");
+            task.State = TaskState.Downloading; // a new task would also animate the icon
+            Thread shownOn = null;
+            MessageServer.ShowTaskStatusDlgt previous = MessageServer.showTaskStatusDlgt;
+            MessageServer.showTaskStatusDlgt = delegate(AsyncTask t) { if (t != null && t.TaskId == task.TaskId) shownOn = Thread.CurrentThread; };
+            MessageServer.notifyIcon_fileAgent = tray;
+            try
+            {
+                MessageServer.AddInProgressTaskStatus(task);
+                Assert.True(ProgramFixture.WaitFor(() => shownOn != null));
+                Assert.Same(trayThread, shownOn);
+            }
+            finally
+            {
+                MessageServer.notifyIcon_fileAgent = null;
+                MessageServer.showTaskStatusDlgt = previous;
+            }
+        }
+
+        [Fact]
         public void ResetConfigReloadsTheSettingsFile()
         {
             string settings = File.ReadAllText(GlobalConfig.ConfigFileName);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 using ZalvaVia.GlobalObjects;
 using ZalvaVia.Tasks;
@@ -59,6 +60,22 @@ namespace ZalvaVia.Tests
                 Thread.Sleep(50);
             }
             return condition();
+        }
+
+        /// <summary>
+        /// A thread that makes the control's window, as the tray's thread makes its menu's, and
+        /// runs its message loop until the tests end. A menu must also be built there: under Mono
+        /// it has its window once it is built.
+        /// </summary>
+        public static Thread RunWindowThread(Func<Control> control)
+        {
+            ManualResetEvent made = new ManualResetEvent(false);
+            Thread thread = new Thread(() => { IntPtr handle = control().Handle; made.Set(); Application.Run(); });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            made.WaitOne();
+            return thread;
         }
 
         /// <summary>
