@@ -46,14 +46,19 @@ namespace ZalvaVia.SupportUtils
         {
             get
             {
-                Control control = IsHandleCreated ? this : TopLevelControl;
+                Control control = WindowOwner;
                 return control != null && control.IsHandleCreated && control.InvokeRequired;
             }
         }
 
         public new object Invoke(Delegate method, params object[] args)
         {
-            return (IsHandleCreated ? this : TopLevelControl).Invoke(method, args);
+            return WindowOwner.Invoke(method, args);
+        }
+
+        private Control WindowOwner
+        {
+            get { return IsHandleCreated ? this : TopLevelControl; }
         }
     }
 }
