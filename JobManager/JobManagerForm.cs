@@ -82,6 +82,9 @@ namespace ZalvaVia.JobManager
                 {
                     // For the form to display properly in the Invoke methods, we use ShowDialog() to force a modal form display
                     jobManagerForm.ShowDialog();
+                    // Mono destroys the window of a closed dialog. A new one is made on this
+                    // thread, so the update thread still refreshes the list here while it is closed.
+                    IntPtr handle = jobManagerForm.Handle;
                 }
                 else
                 {

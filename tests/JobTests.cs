@@ -2,11 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 using ZalvaVia.GlobalObjects;
 using ZalvaVia.JobManager;
 using ZalvaVia.Provider;
+using ZalvaVia.SupportUtils;
 using ZalvaVia.Tasks;
 
 namespace ZalvaVia.Tests
@@ -264,10 +266,10 @@ namespace ZalvaVia.Tests
         }
 
         [Fact]
-        public void JobManagerListIsRefreshedThroughTheFormsWindowBeforeTheListHasOne()
+        public void JobManagerListIsRefreshedThroughTheFormsWindowBeforeTheListHasOneAndAfterTheFormCloses()
         {
             JobManagerForm form = (JobManagerForm)typeof(JobManagerForm).GetField("jobManagerForm", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            ListView list = (ListView)typeof(JobManagerForm).GetField("listView_ScheduleJobs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            DoubleBufferedListView list = (DoubleBufferedListView)typeof(JobManagerForm).GetField("listView_ScheduleJobs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
             // The form's window is made on another thread, as DisplayJobForm makes it before
             // ShowDialog makes the list's.
             ProgramFixture.RunWindowThread(() => form);
@@ -277,6 +279,11 @@ namespace ZalvaVia.Tests
             {
                 form.ReFreshScheduleJobsView();
                 Assert.Contains(list.Items.Cast<ListViewItem>(), item => item.Tag == job);
+                Task shown = Task.Run(() => typeof(JobManagerForm).GetMethod("ShowJobManagerForm", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+                Assert.True(ProgramFixture.WaitFor(() => form.Visible));
+                form.Invoke(new MethodInvoker(form.Close));
+                Assert.True(shown.Wait(15000));
+                Assert.True(list.InvokeRequired, "a refresh of the closed form's list runs on the calling thread");
             }
             finally
             {
